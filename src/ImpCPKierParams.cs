@@ -1,6 +1,5 @@
 using Soneta.Business;
 using Soneta.Business.UI;
-using Soneta.Types;
 
 namespace enova365.pridarex.Kierowcy._dodatek
 {

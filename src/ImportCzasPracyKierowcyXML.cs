@@ -11,7 +11,6 @@ using Soneta.Kadry;
 using enova365.pridarex.Kierowcy._dodatek._config;
 using enova365.pridarex.Kierowcy._dodatek;
 using Soneta.Delegacje;
-using Soneta.Place;
 using enova365.pridarex.Kierowcy._dodatek._config.model;
 using Soneta.Business.UI;
 using other = enova365.pridarex.Kierowcy._dodatek.model.other;
@@ -852,10 +851,10 @@ namespace enova365.pridarex.Kierowcy._dodatek
                                                 //dodawanie pozostałych stref
                                                 foreach (other.ListaStrefXml lsx in day.listaStrefXml)
                                                 {
-                                                    // Every Zwykla mapping with the component's name
+                                                    // Every Plik mapping with the component's name
                                                     // adds its own zone, so two mappings for one name
                                                     // give two zones.
-                                                    var sporttptptp = ustawieniaEnova.strefaPlikEnovaList.Where(s => s.StrefaPlik == Map4TransStrefa.StrefaTyp.Zwykla && s.Nazwa == lsx.Name).ToList();
+                                                    var sporttptptp = ustawieniaEnova.strefaPlikEnovaList.Where(s => s.StrefaPlik == Map4TransStrefa.StrefaTyp.Plik && s.Nazwa == lsx.Name).ToList();
                                                     // Time off for on-call is not written as a zone. It
                                                     // is subtracted from the work zones of the plan day
                                                     // created in this run, e.g. a planned 8:00 with 2:00
@@ -1115,11 +1114,11 @@ namespace enova365.pridarex.Kierowcy._dodatek
                             }
                         }
 
-                        // The captured component is matched to a mapping of type Zwykla by its
+                        // The captured component is matched to a mapping of type Plik by its
                         // name. Without a matching mapping only an error is logged.
                         if (strefaPracaWniedzieleIswieta != null)
                         {
-                            var nadgAWN1 = ustawieniaEnova.strefaPlikEnovaList.Where(s => s.StrefaPlik == Map4TransStrefa.StrefaTyp.Zwykla && s.Nazwa == strefaPracaWniedzieleIswieta.Name).FirstOrDefault();
+                            var nadgAWN1 = ustawieniaEnova.strefaPlikEnovaList.Where(s => s.StrefaPlik == Map4TransStrefa.StrefaTyp.Plik && s.Nazwa == strefaPracaWniedzieleIswieta.Name).FirstOrDefault();
                             if (nadgAWN1 != null)
                             {
                                 using (ITransaction t = Session.Logout(true))

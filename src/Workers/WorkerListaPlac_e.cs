@@ -10,7 +10,6 @@ using System.Linq;
 using enova365.pridarex.Kierowcy._dodatek._config;
 using PriveTec.Kierowcy._dodatek.ExtPremiujNetto;
 using static enova365.pridarex.Kierowcy._dodatek._config.UstawieniaEnova;
-using Soneta.Business.Db;
 
 namespace enova365.pridarex.Kierowcy._dodatek.Workers
 {
@@ -67,7 +66,7 @@ namespace enova365.pridarex.Kierowcy._dodatek.Workers
 
         public static bool IsVisibleActionPremiuj(Context cx)
         {
-            return UstawieniaEnova.GetInstance(cx.Session, preferSystemSettings: false).Workers.WorkerPremiuj;
+            return UstawieniaEnova.GetInstance(cx.Session, przeladuj: false).Workers.WorkerPremiuj;
         }
 
         public static object PremiujPracownikaWyplaty(Session session, Log LogEnova, Soneta.Place.Wyplata[] WyplatyArray)
@@ -97,7 +96,7 @@ namespace enova365.pridarex.Kierowcy._dodatek.Workers
 
         private static object WeryfikacjaKonfiguracji(Session session, int tryb = 0)
         {
-            var comp = UstawieniaEnova.GetInstance(session, preferSystemSettings: true);
+            var comp = UstawieniaEnova.GetInstance(session, przeladuj: true);
             Soneta.Place.DefinicjaElementu defElementPremium = comp.Workers.DefinicjaElementuPremia;
             string ActionName = "Premiuj Pracownika";
             if (tryb == 1)

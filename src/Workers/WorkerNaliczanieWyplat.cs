@@ -4,17 +4,13 @@ using System.Linq;
 using System.IO.Compression;
 using System.Collections.Generic;
 using Soneta.Business;
-using Soneta.Ksiega;
 using Soneta.Business.UI;
 using Soneta.Place;
-using Soneta.Types;
 using Soneta.Business.App;
 using NPOI.XSSF.UserModel;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using enova365.pridarex.Kierowcy._dodatek._config;
-using _dodatek.ExtCommunication;
-using Soneta.Core;
 using PriveTec.Kierowcy._dodatek.ExtPremiujNetto;
 
 namespace enova365.pridarex.Kierowcy._dodatek.Workers

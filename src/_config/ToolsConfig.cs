@@ -1,6 +1,5 @@
 using enova365.pridarex.Kierowcy._dodatek._config.model;
 using Soneta.Business;
-using Soneta.Types;
 using System.IO.Compression;
 using System.Runtime.CompilerServices;
 

@@ -1,14 +1,9 @@
-using enova365.pridarex.Kierowcy._dodatek.Parser;
-using enova365.pridarex.Kierowcy._dodatek.things;
-using enova365.pridarex.Kierowcy._dodatek.things.@enum;
-using Soneta.Place;
 using Soneta.Types;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using enova365.pridarex.Kierowcy._dodatek.model.other;
 using System.Security.AccessControl;
-using Soneta.Tools;
 
 namespace enova365.pridarex.Kierowcy._dodatek.model
 {

@@ -3,14 +3,8 @@ using System.IO;
 using System.Runtime.Serialization.Json;
 
 using Soneta.Business;
-using Soneta.Business.UI;
-using Soneta.Tools;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Soneta.Ksiega;
-using Soneta.Kadry;
-using Soneta.CRM;
-using Soneta.EE;
 using Soneta.Place;
 
 namespace enova365.pridarex.Kierowcy._dodatek._config.model

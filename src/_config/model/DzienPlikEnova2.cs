@@ -1,7 +1,5 @@
 using Soneta.Business;
-using Soneta.Business.UI;
 using Soneta.Kalend;
-using Soneta.Tools;
 using System;
 using System.Collections.Generic;
 using System.Data;

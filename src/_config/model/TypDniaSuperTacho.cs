@@ -1,6 +1,4 @@
-using Soneta.Business;
 using Soneta.Business.UI;
-using Soneta.Tools;
 using System.Collections.Generic;
 using System.Runtime.Serialization.Json;
 
