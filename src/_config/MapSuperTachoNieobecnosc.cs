@@ -86,6 +86,7 @@ namespace enova365.pridarex.Kierowcy._dodatek._config
                     {
                         DefinicjaNieobecnosciST = mapping.nazwaPlik,
                         DefinicjaNieobecnosci = kalend.DefNieobecnosci[new Guid(mapping.guidEnova)],
+                        NaZadanie = mapping.naZadanie,
                         Uzywaj = mapping.uzywaj
                     });
                 }
