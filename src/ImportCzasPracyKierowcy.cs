@@ -61,6 +61,7 @@ namespace enova365.pridarex.Kierowcy._dodatek
                 log.WriteLine(prms.Plik);
                 log.WriteLine("--------------------------------------------------------------------------------------------");
 
+                FileContents = System.IO.File.ReadAllBytes(prms.Plik);
                 NamedStream ns = new NamedStream(prms.Plik, FileContents);
                 return ImportFromNamedStream(ns, prms);
             }
@@ -122,7 +123,7 @@ namespace enova365.pridarex.Kierowcy._dodatek
 
             foreach (KierowcaCP kierowca in listaKierowcow)
             {
-                Pracownik pracownik = GetPracownik(km, kierowca.Kierowca);
+                Pracownik pracownik = GetPracownik(km, kierowca.Kierowca_Nazwisko + " " + kierowca.Kierowca_Imie);
                 if (pracownik != null)
                 {
                     kierowca.guidPracEnova = pracownik.Guid;

@@ -80,6 +80,10 @@ namespace enova365.pridarex.Kierowcy._dodatek.model
                         // still counts as found otherwise.
                         if (line.Count() == 4)
                         {
+                            // Field 1 is "Nazwisko Imię": the surname up to the first space.
+                            string[] nazwa = line[1].Split(new char[] { ' ' }, 2);
+                            Kierowca_Nazwisko = nazwa[0];
+                            Kierowca_Imie = nazwa.ElementAtOrDefault(1);
                             Firma = line[3];
                         }
                         first = true;
