@@ -368,8 +368,9 @@ namespace enova365.pridarex.Kierowcy._dodatek
         }
 
         /// <summary>
-        /// Groups consecutive holiday days into periods. A period is closed only by a day with a
-        /// recognised non-holiday type; absent day properties and unknown symbols do not break it.
+        /// Groups consecutive holiday days into periods. A period is closed by a day with a
+        /// recognised non-holiday type, or by the month's end; absent day properties and unknown
+        /// symbols do not break it.
         /// Example: days 3–5 holiday, day 6 unknown symbol, day 7 working gives one period, 3–5.
         /// </summary>
         private List<KalDzienUrlop> WyszukajOkresyUrlopu(KalendarzMiesiac kalendarzMiesiac)
@@ -421,6 +422,10 @@ namespace enova365.pridarex.Kierowcy._dodatek
                         }
                     }
                 }
+            }
+            if (startUrlop != Date.Empty)
+            {
+                listaUrlopow.Add(new KalDzienUrlop() { Start = startUrlop, Stop = stopUrlopu == Date.Empty ? startUrlop : stopUrlopu });
             }
 
             return listaUrlopow;

@@ -77,7 +77,7 @@ namespace PriveTecKierowcy.Tests
         }
 
         [Fact]
-        public void UrlopCsvKonczyInnyZnanyTypDniaAOtwartyNaKoniecMiesiacaPrzepada()
+        public void UrlopCsvKonczyInnyZnanyTypDniaLubKoniecMiesiaca()
         {
             string[] typy = new string[31];
             foreach (var (dzien, typ) in new[] { (3, "U"), (4, "U"), (5, "?"), (6, "U"), (7, "P"), (10, "Uz"), (11, "W"), (30, "U"), (31, "U") })
@@ -86,7 +86,8 @@ namespace PriveTecKierowcy.Tests
 
             var okresy = (List<KalDzienUrlop>)Gospodarz.Wywolaj(new ImportCzasPracyKierowcy(), "WyszukajOkresyUrlopu", new KalendarzMiesiac("2024-03-01", linie));
 
-            Assert.Equal(new[] { (new Date(2024, 3, 3), new Date(2024, 3, 6)), (new Date(2024, 3, 10), new Date(2024, 3, 10)) },
+            Assert.Equal(new[] { (new Date(2024, 3, 3), new Date(2024, 3, 6)), (new Date(2024, 3, 10), new Date(2024, 3, 10)),
+                (new Date(2024, 3, 30), new Date(2024, 3, 31)) },
                 okresy.Select(o => (o.Start, o.Stop)));
         }
 
