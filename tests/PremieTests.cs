@@ -126,6 +126,7 @@ namespace PriveTecKierowcy.Tests
             Wyplata w = Pasek("P1", 6000m, 1500);
             var menu = new WorkerListaPlac_e(Kontekst(w));
             Assert.Equal("Błędna konfiguracja - Brak definicji Premii w konfiguracji", Tekst(menu.ActionPremiuj(Kontekst(w))));
+            Assert.Equal("Błędna konfiguracja - Brak definicji Premii w konfiguracji", Tekst(new WorkerNaliczanieWyplat_e(Kontekst(w)).ActionPremiuj(Kontekst(w))));
             Assert.Null(Element(w, "Premia"));
 
             Ustaw((configEKCP.nazwaDefinicjaElementuPremia, "Premia"));
@@ -234,14 +235,18 @@ namespace PriveTecKierowcy.Tests
         {
             UstawPremieNetto();
             Wyplata w = Pasek("P1", 5000m);
+            Wyplata powyzej = Pasek("P2", 8000m);
             var cx = Gospodarz.Kontekst(session, lista);
             var worker = new WorkersPremiujPracownikaDoNetto(cx);
 
-            string xlsx = Arkusz(".xlsx", ("Nazwisko P1", "P1", 5000), ("Obcy", "X9", 5000));
+            string xlsx = Arkusz(".xlsx", ("Nazwisko P1", "P1", 5000), ("Nazwisko P2", "P2", 5000), ("Obcy", "X9", 5000));
             Assert.Equal("Koniec importu. Więcej szczegołów w logu", Tekst(Importuj(worker.ActionPremiuj, cx, xlsx)));
 
             Assert.Equal(1579m, Element(w, "Premia netto"));
             Assert.Equal(5000.04m, w.Wartosc.Value);
+            // Wypłata netto ponad kwotą (6080) nie jest obniżana.
+            Assert.Null(Element(powyzej, "Premia netto"));
+            Assert.Equal(6080m, powyzej.Wartosc.Value);
             Assert.Equal("BŁĄD Pracownik: Obcy [X9]: Nie znaleziony na Liście Wypłat - pominięto.", Log(worker));
         }
 

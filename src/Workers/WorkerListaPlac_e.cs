@@ -347,7 +347,7 @@ namespace enova365.pridarex.Kierowcy._dodatek.Workers
             }
             string komunikat = "Pominięto pracownik posiada: ";
             string zajeciaKom = "";
-            sprElementZAjectaok = SprawdzCzyPremiowacZajecia(wyplata);
+            sprElementZAjectaok &= SprawdzCzyPremiowacZajecia(wyplata);
             if (sprElementZAjectaok == false)
             {
                 if (!string.IsNullOrEmpty(zajeciaKom))

@@ -56,16 +56,9 @@ namespace enova365.pridarex.Kierowcy._dodatek.Workers
                 };
             }
 
-            // Per-employee results go to LogEnova, so the message below does not report which
-            // slips got a bonus.
-            WorkerListaPlac_e.PremiujPracownikaWyplaty(cx.Session, LogEnova, lst);
-
-            return new MessageBoxInformation(null)
-            {
-                Caption = "Premiuj Pracownika",
-                Text = $"Operacja premiowania wykonana - szczegóły w logu.",
-                Type = MessageBoxInformationType.Information,
-            };
+            // Per-employee results go to LogEnova, so the answer does not report which slips got a
+            // bonus; a wrong configuration is answered with its message.
+            return WorkerListaPlac_e.PremiujPracownikaWyplaty(cx.Session, LogEnova, lst);
         }
 
         public static bool IsVisibleActionPremiuj(Context cx)
