@@ -5,7 +5,6 @@ using System.Runtime.Serialization.Json;
 using Soneta.Business;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Soneta.Place;
 
 namespace enova365.pridarex.Kierowcy._dodatek._config.model
 {

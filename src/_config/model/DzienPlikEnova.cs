@@ -1,8 +1,6 @@
 using System.Runtime.Serialization.Json;
 
 using Soneta.Business;
-using Soneta.Kadry;
-using Soneta.Place;
 
 namespace enova365.pridarex.Kierowcy._dodatek._config.model
 {

@@ -1,4 +1,3 @@
-using Soneta.Business.UI;
 using System.Collections.Generic;
 using System.Runtime.Serialization.Json;
 
