@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
 using Soneta.Business;
+using Soneta.Business.ImpExp;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -34,6 +35,14 @@ namespace PriveTecKierowcy.Tests
             Context cx = Context.Empty.Clone(session);
             foreach (object o in obiekty) cx.Set(o);
             return cx;
+        }
+
+        /// <summary>File > Import as the host starts it: CreateReader10 is refused by the licence, after it has set the filter's Context.</summary>
+        public static T Filtr<T>(Session session) where T : ImportFilter, new()
+        {
+            T filtr = new T { Login = session.Login };
+            Assert.Contains("licencji", Assert.ThrowsAny<Exception>(() => filtr.CreateReader10()).Message);
+            return filtr;
         }
 
         /// <summary>A private field or method result of the add-on's object, as the tests cannot reach it otherwise.</summary>

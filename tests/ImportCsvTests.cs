@@ -36,7 +36,7 @@ namespace PriveTecKierowcy.Tests
                 + Blok("Kowalski Jan", new[] { (1, "P") }, Strefy("6:00", "8:00", "9:00", "1:00", 1))
                 + Blok("Nowak Anna", new[] { (1, "P"), (4, "U"), (5, "U"), (6, "W"), (8, "U"), (9, "P") }, Strefy("7:00", "8:00", "10:00", "", 1)));
 
-            ImportCzasPracyKierowcy filtr = Filtr(session);
+            ImportCzasPracyKierowcy filtr = Gospodarz.Filtr<ImportCzasPracyKierowcy>(session);
             Assert.Equal("OK", Importuj(filtr, plik));
             Assert.Equal(1, filtr.Session.Saved);
 
@@ -78,7 +78,7 @@ namespace PriveTecKierowcy.Tests
             // The upper-case extension passes as well.
             string plik = Gospodarz.Plik("cp.CSV", Blok("Brak Ktoś", typy, strefy) + Blok("Duch Adam", typy, strefy) + Blok("Kowalski Jan", typy, strefy));
 
-            ImportCzasPracyKierowcy filtr = Filtr(session);
+            ImportCzasPracyKierowcy filtr = Gospodarz.Filtr<ImportCzasPracyKierowcy>(session);
             Assert.Equal("OK", Importuj(filtr, plik));
 
             var log = Gospodarz.Pole<Log>(filtr, "log").Lines;
@@ -103,7 +103,7 @@ namespace PriveTecKierowcy.Tests
             Pracownik(KadryModule.GetInstance(session), "Kowalski", "Jan");
             Assert.ThrowsAny<Exception>(() => new ImportCzasPracyKierowcyXML { Login = session.Login }.CreateReader10());
 
-            ImportCzasPracyKierowcy filtr = Filtr(session);
+            ImportCzasPracyKierowcy filtr = Gospodarz.Filtr<ImportCzasPracyKierowcy>(session);
             Assert.Equal("Pliki csv (*.csv)|*.csv", ((FileDialogInfo)new ImpCPKierParams(filtr.Context).GetListPlik()).Filter);
 
             string plik = Gospodarz.Plik("cp.txt", Blok("Kowalski Jan", new[] { (1, "P") }, Strefy("6:00", "8:00", "9:00", "", 1)));
@@ -123,14 +123,6 @@ namespace PriveTecKierowcy.Tests
             Pracownik p = new Pracownik { Nazwisko = nazwisko, Imię = imie };
             km.Pracownicy.AddRow(p);
             return p;
-        }
-
-        /// <summary>The host's part: CreateReader10 is refused by the licence, after it has set Context.</summary>
-        private static ImportCzasPracyKierowcy Filtr(Session session)
-        {
-            ImportCzasPracyKierowcy filtr = new ImportCzasPracyKierowcy { Login = session.Login };
-            Assert.Contains("licencji", Assert.ThrowsAny<Exception>(() => filtr.CreateReader10()).Message);
-            return filtr;
         }
 
         /// <summary>The dialog's OK with the file chosen.</summary>

@@ -31,7 +31,7 @@ namespace PriveTecKierowcy.Tests
             Session session = Gospodarz.NowaBaza();
             Pracownik prac = NowyPracownik(session);
             MapujStrefy(session, ("Dodatki nocne", "Nocne"));
-            var filtr = Filtr(session);
+            var filtr = Gospodarz.Filtr<ImportCzasPracyKierowcyXML>(session);
 
             object wynik = Importuj(filtr, plik: Arkusz(Dzien("2024-03-04", "P", "Planowany wymiar=8:00", "Rozpoczęcie dnia=6:00", "Suma pracy=9:00", "Dodatki nocne=1:30")));
 
@@ -48,7 +48,7 @@ namespace PriveTecKierowcy.Tests
             Pracownik prac = NowyPracownik(session);
             DefinicjaElementu element = Element(session, "Należność DE");
             MapujDodatki(session, new DodatekPlikEnova(session) { KrajDodatekST = "DE", DefinicjaElementu = element });
-            var filtr = Filtr(session);
+            var filtr = Gospodarz.Filtr<ImportCzasPracyKierowcyXML>(session);
 
             Importuj(filtr, nalZagr: Naleznosci("03-2024", Kierowca("K1", "de=123.45"))); // the country matches in any letter case
 
@@ -66,7 +66,7 @@ namespace PriveTecKierowcy.Tests
             Session session = Gospodarz.NowaBaza();
             Pracownik prac = NowyPracownik(session, pakietMobilnosci: true);
             KrajDelegacji de = Kraj(session, "DE");
-            var filtr = Filtr(session);
+            var filtr = Gospodarz.Filtr<ImportCzasPracyKierowcyXML>(session);
 
             Importuj(filtr, diety: Diety(Dieta("K1", "DE", "100.50"), Dieta("K1", "DE", "20.25")));
 
@@ -84,7 +84,7 @@ namespace PriveTecKierowcy.Tests
             Session session = Gospodarz.NowaBaza();
             Pracownik prac = NowyPracownik(session);
             MapujSanitariaty(session, Element(session, "Sanitariaty"), true);
-            var filtr = Filtr(session);
+            var filtr = Gospodarz.Filtr<ImportCzasPracyKierowcyXML>(session);
 
             string plik = Sanitariaty(Sanitariat("K1", "2024-03-05", "8,60"), Sanitariat("K1", "2024-03-20", "4,30"), Sanitariat("K1", "2024-04-02", "5,00"));
 
@@ -103,7 +103,7 @@ namespace PriveTecKierowcy.Tests
             Kraj(session, "DE");
             MapujDodatki(session, new DodatekPlikEnova(session) { KrajDodatekST = "DE", DefinicjaElementu = Element(session, "Należność DE") });
             MapujSanitariaty(session, Element(session, "Sanitariaty"), true);
-            var filtr = Filtr(session);
+            var filtr = Gospodarz.Filtr<ImportCzasPracyKierowcyXML>(session);
 
             object wynik = Importuj(filtr,
                 plik: Arkusz(Dzien("2024-03-04", "P", "Suma pracy=8:00") + Dzien("2024-03-05", "Q")),
@@ -136,7 +136,7 @@ namespace PriveTecKierowcy.Tests
             KalendModule kal = KalendModule.GetInstance(session);
             kal.Swieta.Add(new Date(2024, 5, 1));
             DzienPlikEnova2.ZapiszGrupyConfig(new List<DzienPlikEnova> { new DzienPlikEnova(session) { NazwaDniaST = "Wx", DefinicjaDnia = kal.DefinicjeDni[new Guid("00000000-0006-0002-0007-000000000000")] } }, session);
-            var filtr = Filtr(session);
+            var filtr = Gospodarz.Filtr<ImportCzasPracyKierowcyXML>(session);
 
             Importuj(filtr, plik: Arkusz(Dzien("2024-05-01", "W") + Dzien("2024-05-02", "Wx") + Dzien("2024-05-04", "W")
                 + Dzien("2024-05-05", "Wx") + Dzien("2024-05-06", "P*", "Planowany wymiar=8:00")));
@@ -155,7 +155,7 @@ namespace PriveTecKierowcy.Tests
             Session session = Gospodarz.NowaBaza();
             Pracownik prac = NowyPracownik(session);
             MapujStrefy(session, ("Dyżur 50%", null));
-            var filtr = Filtr(session);
+            var filtr = Gospodarz.Filtr<ImportCzasPracyKierowcyXML>(session);
 
             Importuj(filtr, plik: Arkusz(Dzien("2024-03-04", "Q", "Suma pracy=8:00") + Dzien("2024-03-05", "Q", "Suma pracy=8:00")
                 + Dzien("2024-03-06", "P", "Suma pracy=8:00", "Dyżur 50%=1:00") + Dzien("2024-03-07", "P", "Suma pracy=8:00", "Dyżur 50%=2:00")));
@@ -184,7 +184,7 @@ namespace PriveTecKierowcy.Tests
             kal.StrefyPracy.AddRow(strefa);
             configEKCP.SetValue(session, configEKCP.nazwaNadpiszDP, nadpiszDP);
             configEKCP.SetValue(session, configEKCP.nazwaNadpiszNormaDP, nadpiszNormaDP);
-            var filtr = Filtr(session);
+            var filtr = Gospodarz.Filtr<ImportCzasPracyKierowcyXML>(session);
 
             Importuj(filtr, plik: Arkusz(Dzien("2024-03-04", "P", "Planowany wymiar=8:00", "Rozpoczęcie dnia=6:00", "Suma pracy=9:00")));
 
@@ -203,7 +203,7 @@ namespace PriveTecKierowcy.Tests
                 DefStrefy(session, n);
             MapujStrefy(session, (@"Nadgodziny dobowe\Dodatki 50%", "Nadgodziny dobowe 50%"));
             configEKCP.SetValue(session, configEKCP.nazwaUzyjOddaniaNadgodzin, true);
-            var filtr = Filtr(session);
+            var filtr = Gospodarz.Filtr<ImportCzasPracyKierowcyXML>(session);
 
             Importuj(filtr, plik: Arkusz(
                 Dzien("2024-03-04", "P", "Suma pracy=10:00", @"Nadgodziny dobowe\Dodatki 50%=1:00",
@@ -231,7 +231,7 @@ namespace PriveTecKierowcy.Tests
             MapujStrefy(session, ("Nadgodziny oddane", "Oddane wg mapowania"));
             configEKCP.SetValue(session, configEKCP.nazwaUzyjOddaniaNadgodzin, uzyjOddania);
             configEKCP.SetValue(session, configEKCP.nazwaDSNOrozdziel, rozdziel);
-            var filtr = Filtr(session);
+            var filtr = Gospodarz.Filtr<ImportCzasPracyKierowcyXML>(session);
 
             Importuj(filtr, plik: Arkusz(Dzien("2024-03-04", "P", "Suma pracy=8:00", "Nadgodziny oddane=1:30",
                 @"Nadgodziny oddane\Dodatki 50%=1:00", @"Nadgodziny oddane\Dodatki 100%=0:30")));
@@ -247,7 +247,7 @@ namespace PriveTecKierowcy.Tests
             Session session = Gospodarz.NowaBaza();
             Pracownik prac = NowyPracownik(session);
             configEKCP.SetValue(session, configEKCP.nazwaUzyjOddaniaDyzur, uzyjOddaniaDyzur);
-            var filtr = Filtr(session);
+            var filtr = Gospodarz.Filtr<ImportCzasPracyKierowcyXML>(session);
 
             Importuj(filtr, plik: Arkusz(Dzien("2024-03-04", "P", "Planowany wymiar=8:00", "Suma pracy=6:00", "Czas wolny za dyżur=2:00")));
 
@@ -264,7 +264,7 @@ namespace PriveTecKierowcy.Tests
                 new NieobecnoscPlikEnova(session) { DefinicjaNieobecnosciST = "U", DefinicjaNieobecnosci = kal.DefNieobecnosci[DefinicjaNieobecnosci.UrlopWypoczynkowy], NaZadanie = true },
                 new NieobecnoscPlikEnova(session) { DefinicjaNieobecnosciST = "Uo", DefinicjaNieobecnosci = kal.DefNieobecnosci[new Guid("00000000-0006-0005-0011-000000000000")], NaZadanie = true },
                 new NieobecnoscPlikEnova(session) { DefinicjaNieobecnosciST = "Nn" } }, session);
-            var filtr = Filtr(session);
+            var filtr = Gospodarz.Filtr<ImportCzasPracyKierowcyXML>(session);
             string arkusz = Arkusz(Dzien("2024-03-04", "U", "Planowany wymiar=8:00") + Dzien("2024-03-05", "U", "Planowany wymiar=8:00")
                 + Dzien("2024-03-06", "P", "Suma pracy=8:00") + Dzien("2024-03-07", "U", "Planowany wymiar=8:00")
                 + Dzien("2024-03-08", "Uo", "Planowany wymiar=8:00") + Dzien("2024-03-11", "P", "Suma pracy=8:00"));
@@ -292,7 +292,7 @@ namespace PriveTecKierowcy.Tests
             Pracownik prac = NowyPracownik(session);
             StrefaPlikEnova2.ZapiszGrupyConfig(new List<StrefaPlikEnova> { new StrefaPlikEnova(session) {
                 Nazwa = "Nadgodz. średniotygodn.", DefinicjaStrefy = DefStrefy(session, "Nadgodziny średniotygodn.Dod."), StrefaPlik = rodzaj } }, session);
-            var filtr = Filtr(session);
+            var filtr = Gospodarz.Filtr<ImportCzasPracyKierowcyXML>(session);
 
             // 19:00 of work - 16:00 of plan - 1:00 of daily overtime - 0:30 of downtime
             Importuj(filtr, plik: Arkusz(Dzien("2024-03-04", "P", "Plan pracy=8:00", "Suma pracy=10:00", "Nadgodziny dobowe=1:00")
@@ -309,7 +309,7 @@ namespace PriveTecKierowcy.Tests
             Session session = Gospodarz.NowaBaza();
             Pracownik prac = NowyPracownik(session);
             MapujStrefy(session, ("Dodatki N-Ś", "Praca w niedziele i święta Dod"));
-            var filtr = Filtr(session);
+            var filtr = Gospodarz.Filtr<ImportCzasPracyKierowcyXML>(session);
 
             Importuj(filtr, plik: Arkusz(Dzien("2024-03-04", "P", "Suma pracy=8:00") + Dzien("2024-03-05", "U", "Dodatki N-Ś=4:00")
                 + Dzien("2024-03-06", "P", "Suma pracy=7:00")));
@@ -329,7 +329,7 @@ namespace PriveTecKierowcy.Tests
             Session session = Gospodarz.NowaBaza();
             Pracownik prac = NowyPracownik(session);
             MapujDodatki(session, new DodatekPlikEnova(session) { KrajDodatekST = "DE", DefinicjaElementu = Element(session, "Należność DE") });
-            var filtr = Filtr(session);
+            var filtr = Gospodarz.Filtr<ImportCzasPracyKierowcyXML>(session);
 
             Importuj(filtr, nalZagr: Naleznosci("03-2024", Kierowca("K1", "DE=100")));
             Importuj(filtr, nalZagr: Naleznosci("03-2024", Kierowca("K1", "DE=150")));
@@ -348,7 +348,7 @@ namespace PriveTecKierowcy.Tests
                 new DodatekPlikEnova(session) { KrajDodatekST = "DE", DefinicjaElementu = Element(session, "Należność DE") },
                 new DodatekPlikEnova(session) { KrajDodatekST = "CZ", DefinicjaElementu = Element(session, "Należność CZ"), Uzywaj = false },
                 new DodatekPlikEnova(session) { KrajDodatekST = "AT" });
-            var filtr = Filtr(session);
+            var filtr = Gospodarz.Filtr<ImportCzasPracyKierowcyXML>(session);
 
             Importuj(filtr, nalZagr: Naleznosci("03-2024", Kierowca("K1", "DE=10", "CZ=20", "AT=30", "FR=40", "PL=0"), Kierowca("X9", "DE=50")));
 
@@ -377,7 +377,7 @@ namespace PriveTecKierowcy.Tests
             MapowanieKrajEnova2.ZapiszGrupyConfig(new List<MapowanieKrajEnova> { new MapowanieKrajEnova(session) { KrajSymbolZrodl = "A", KrajSymbolDoc = "AT" } }, session);
             var istniejace = new ZestDietPakietMobil(prac) { Miesiac = new YearMonth(2024, 3), KrajOddelegowania = de, Diety = 1 };
             KalendModule.GetInstance(session).ZestDietPaMob.AddRow(istniejace);
-            var filtr = Filtr(session);
+            var filtr = Gospodarz.Filtr<ImportCzasPracyKierowcyXML>(session);
 
             Importuj(filtr, diety: Diety(Dieta("K1", "A", "50"), Dieta("K1", "XX", "10"), Dieta("K2", "DE", "30"), Dieta("K1", "DE", "5")));
 
@@ -402,7 +402,7 @@ namespace PriveTecKierowcy.Tests
             Pracownik prac = NowyPracownik(session);
             Element(session, "Sanitariaty");
             MapujSanitariaty(session, uzywaj ? null : KadryModule.GetInstance(session).Place.DefElementow.WgNazwy["Sanitariaty"], uzywaj);
-            var filtr = Filtr(session);
+            var filtr = Gospodarz.Filtr<ImportCzasPracyKierowcyXML>(session);
 
             Importuj(filtr, sanitariaty: Sanitariaty(Sanitariat("K1", "2024-03-05", "8,60")));
 
@@ -419,7 +419,7 @@ namespace PriveTecKierowcy.Tests
         {
             Session session = Gospodarz.NowaBaza();
             Tools.rozszerzeniePlik = Tools.RozszerzeniePlik.csv;
-            var prms = new ImpCPKierParams(Filtr(session).Context);
+            var prms = new ImpCPKierParams(Gospodarz.Filtr<ImportCzasPracyKierowcyXML>(session).Context);
 
             Assert.Equal("Pliki xml (*.xml)|*.xml", ((FileDialogInfo)prms.GetListPlik()).Filter);
         }
@@ -432,7 +432,7 @@ namespace PriveTecKierowcy.Tests
         {
             Session session = Gospodarz.NowaBaza();
             configEKCP.SetValue(session, wlaczone, true);
-            var prms = new ImpCPKierParams(Filtr(session).Context);
+            var prms = new ImpCPKierParams(Gospodarz.Filtr<ImportCzasPracyKierowcyXML>(session).Context);
 
             Assert.Equal(new[] { configEKCP.nazwaWczytajDodatki, configEKCP.nazwaWczytajDiety, configEKCP.nazwaWczytajSanitariaty }.Select(n => n == wlaczone),
                 new[] { prms.PlikNaglZagrVisibility(), prms.PlikDietyVisibility(), prms.PlikSanitariatyVisibility() });
@@ -442,7 +442,7 @@ namespace PriveTecKierowcy.Tests
         public void BezPlikuKomunikatINicNieZapisane()
         {
             Session session = Gospodarz.NowaBaza();
-            var filtr = Filtr(session);
+            var filtr = Gospodarz.Filtr<ImportCzasPracyKierowcyXML>(session);
 
             var wynik = Assert.IsType<MessageBoxInformation>(Importuj(filtr));
 
@@ -476,13 +476,6 @@ namespace PriveTecKierowcy.Tests
         private const string NaglowekXml = "<?xml version=\"1.0\" encoding=\"windows-1250\"?>";
 
         private static Date D(int dzien) => new Date(2024, 3, dzien);
-
-        private static ImportCzasPracyKierowcyXML Filtr(Session session)
-        {
-            var filtr = new ImportCzasPracyKierowcyXML { Login = session.Login };
-            Assert.Contains("licencji", Assert.ThrowsAny<Exception>(() => filtr.CreateReader10()).Message);
-            return filtr;
-        }
 
         private static object Importuj(ImportCzasPracyKierowcyXML filtr, string plik = null, string nalZagr = null, string diety = null, string sanitariaty = null) =>
             Gospodarz.Wywolaj(filtr, "ImportTest", new ImpCPKierParams(filtr.Context) { Plik = plik, PlikNalZagr = nalZagr, PlikDiety = diety, PlikSanitariaty = sanitariaty });
