@@ -33,7 +33,7 @@ namespace Soneta.Business
 
         public AddonLicences Licences { get; } = new AddonLicences();
 
-        public Session CreateSession(bool readOnly, bool config, string name) => new Session(this, name);
+        public Session CreateSession(bool readOnly, bool config, string name) => new Session(this);
     }
 
     public class Session
@@ -41,10 +41,9 @@ namespace Soneta.Business
         private readonly Dictionary<Type, object> modules = new Dictionary<Type, object>();
         private readonly Stack<Transaction> transactions = new Stack<Transaction>();
 
-        internal Session(Login login, string name) { Login = login; Name = name; }
+        internal Session(Login login) { Login = login; }
 
         public Login Login { get; }
-        public string Name { get; }
         /// <summary>How many times Save was called.</summary>
         public int Saved { get; private set; }
 
@@ -404,17 +403,16 @@ namespace Soneta.Business
     /// <summary>The dialog the host shows for a parameter class T; OK builds nothing itself, it hands T to the callback.</summary>
     public class QueryContextInformation
     {
+        private readonly Type paramsType;
         private readonly Func<object, object> accept;
 
-        private QueryContextInformation(Type type, Func<object, object> accept) { ParamsType = type; this.accept = accept; }
+        private QueryContextInformation(Type type, Func<object, object> accept) { paramsType = type; this.accept = accept; }
 
         public static QueryContextInformation Create<T>(Func<T, object> callback) =>
             new QueryContextInformation(typeof(T), p => callback((T)p));
 
-        public Type ParamsType { get; }
-
         /// <summary>Builds the parameters as the host does, with the dialog's context.</summary>
-        public object CreateParams(Context cx) => Activator.CreateInstance(ParamsType, cx);
+        public object CreateParams(Context cx) => Activator.CreateInstance(paramsType, cx);
 
         /// <summary>The dialog's OK: runs the callback with the filled parameters.</summary>
         public object Accept(object prms) => accept(prms);

@@ -55,8 +55,6 @@ namespace Soneta.Types
         public static readonly Time Zero = new Time(0);
 
         public int TotalMinutes => minutes;
-        public int Hours => minutes / 60;
-        public int Minutes => minutes % 60;
 
         public static Time operator +(Time a, Time b) => new Time(a.minutes + b.minutes);
         public static Time operator -(Time a, Time b) => new Time(a.minutes - b.minutes);
@@ -100,7 +98,6 @@ namespace Soneta.Types
         public FromTo(Date from, Date to) { From = from; To = to; }
         public Date From { get; }
         public Date To { get; }
-        public bool Contains(Date d) => From <= d && d <= To;
         public override string ToString() => From + ".." + To;
     }
 
