@@ -133,21 +133,14 @@ namespace Soneta.Kalend
         public KalkulatorPracownika(Pracownik pracownik, object okres = null)
         {
             var kalend = KalendModule.GetInstance(pracownik.Session);
-            KalkPlanu = new DniPlanuKalkulatora(d => new DzienKalkulatora(d, kalend.DefinicjeDni[
+            KalkPlanu = new DniPracownika<DzienKalkulatora>(d => new DzienKalkulatora(d, kalend.DefinicjeDni[
                 d.DayOfWeek == DayOfWeek.Sunday ? DefinicjaDnia.Niedziela
                 : kalend.Swieta.Contains(d) ? DefinicjaDnia.Swieto
                 : d.DayOfWeek == DayOfWeek.Saturday ? DefinicjaDnia.Wolny
                 : DefinicjaDnia.Pracy]));
         }
 
-        public DniPlanuKalkulatora KalkPlanu { get; }
-
-        public class DniPlanuKalkulatora
-        {
-            private readonly Func<Date, DzienKalkulatora> get;
-            internal DniPlanuKalkulatora(Func<Date, DzienKalkulatora> get) { this.get = get; }
-            public DzienKalkulatora this[Date data] => get(data);
-        }
+        public DniPracownika<DzienKalkulatora> KalkPlanu { get; }
 
         public class DzienKalkulatora
         {
