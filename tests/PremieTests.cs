@@ -273,6 +273,12 @@ namespace PriveTecKierowcy.Tests
                 Importuj(akcja, cx, Arkusz(".xlsx", ("Nazwisko", kod, 5000)));
                 Assert.Equal(p.premia, Element(w, "Premia netto"));
             }
+
+            // Ostatnie dopełnianie o 1 trwa, aż netto bez chorobowego dojdzie do kwoty: 2394 + 0,76 x >= 5684,25.
+            Wyplata l4 = Pasek("L4", 3150m, 0, true, ("Wynagr.chorobowe", 1210m));
+            var cxL4 = Gospodarz.Kontekst(session, lista);
+            Importuj(new WorkersPremiujPracownikaDoNetto(cxL4).ActionPremiuj, cxL4, Arkusz(".xlsx", ("Nazwisko", "L4", 5684.25)));
+            Assert.Equal(4330m, Element(l4, "Premia netto"));
         }
 
         [Fact]

@@ -7,6 +7,7 @@ using Soneta.Kalend;
 using Soneta.Place;
 using enova365.pridarex.Kierowcy._dodatek._config;
 using enova365.pridarex.Kierowcy._dodatek._config.model;
+using enova365.pridarex.Kierowcy._dodatek.Workers;
 using PriveTec.Kierowcy._dodatek._config.model;
 using Xunit;
 
@@ -69,6 +70,15 @@ namespace PriveTecKierowcy.Tests
         {
             Session session = Gospodarz.NowaBaza();
             UstawieniaKierowcy strona = Strona(session);
+            var cx = Gospodarz.Kontekst(session);
+            UstawieniaEnova.GetInstance(session, true);
+            Assert.False(WorkerListaPlac_e.IsVisibleActionPremiuj(cx));
+
+            // Przełączniki akcji działają od razu, bez ponownego uruchomienia programu.
+            strona.WorkerPremiuj = true;
+            strona.WorkerPremiujNetto = true;
+            Assert.True(WorkerListaPlac_e.IsVisibleActionPremiuj(cx));
+            Assert.True(WorkerPremiujPracownika.IsVisibleActionPremiujNetto(cx));
 
             strona.NadpiszDP = true;
             strona.PodstawaDoPremiowania = 1m;

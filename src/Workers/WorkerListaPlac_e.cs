@@ -396,7 +396,7 @@ namespace enova365.pridarex.Kierowcy._dodatek.Workers
                         {
                             wypElementDodatek.Wartosc += decimal.One;
                         }
-                        while (wyplata.Wartosc < DoWyplaty);
+                        while (wyplata.Wartosc - getKwotaL4 < DoWyplaty);
                     }
 
                     tran.CommitUI();

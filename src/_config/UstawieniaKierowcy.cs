@@ -38,6 +38,7 @@ namespace enova365.pridarex.Kierowcy._dodatek._config
         private void Ustaw<T>(string nazwa, T wartosc)
         {
             configEKCP.SetValue<T>(Session, nazwa, wartosc);
+            UstawieniaEnova.GetInstance(Session, przeladuj: true);
             Session.InvokeChanged();
         }
 
