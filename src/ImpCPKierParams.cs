@@ -71,7 +71,7 @@ namespace enova365.pridarex.Kierowcy._dodatek
             }
         }
 
-        public bool PlikNaglZagrVisibility()
+        public bool PlikNalZagrVisibility()
         {
             if (_ustawieniaEnova == null)
             {

@@ -434,8 +434,10 @@ namespace PriveTecKierowcy.Tests
             configEKCP.SetValue(session, wlaczone, true);
             var prms = new ImpCPKierParams(Gospodarz.Filtr<ImportCzasPracyKierowcyXML>(session).Context);
 
-            Assert.Equal(new[] { configEKCP.nazwaWczytajDodatki, configEKCP.nazwaWczytajDiety, configEKCP.nazwaWczytajSanitariaty }.Select(n => n == wlaczone),
-                new[] { prms.PlikNaglZagrVisibility(), prms.PlikDietyVisibility(), prms.PlikSanitariatyVisibility() });
+            // Okno szuka metody widoczności po nazwie pola z przyrostkiem Visibility.
+            var widoczne = new[] { nameof(prms.PlikNalZagr), nameof(prms.PlikDiety), nameof(prms.PlikSanitariaty) }
+                .Select(pole => (bool)typeof(ImpCPKierParams).GetMethod(pole + "Visibility").Invoke(prms, null));
+            Assert.Equal(new[] { configEKCP.nazwaWczytajDodatki, configEKCP.nazwaWczytajDiety, configEKCP.nazwaWczytajSanitariaty }.Select(n => n == wlaczone), widoczne);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using NPOI.HSSF.UserModel;
@@ -226,7 +227,10 @@ namespace PriveTecKierowcy.Tests
                 "BŁĄD Pracownik: Obcy [X9]: Nie znaleziony na Liście Wypłat - pominięto.", Log(worker));
 
             // Od brutto: 5000 + x >= 6000,5; premia 1000,5 zaokrąglona do 1000, potem +1.
-            Importuj(worker.ActionPremiujNetto, cx, Arkusz(".xlsx", ("Nazwisko P3", "P3", 6000.5)), RodzajPremiowania.odBrutto);
+            // Kwotę z komórki czyta się tak samo w kulturze z kropką dziesiętną.
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            try { Importuj(worker.ActionPremiujNetto, cx, Arkusz(".xlsx", ("Nazwisko P3", "P3", 6000.5)), RodzajPremiowania.odBrutto); }
+            finally { CultureInfo.CurrentCulture = new CultureInfo("pl-PL"); }
             Assert.Equal(1001m, Element(brutto, "Premia netto"));
         }
 
@@ -236,14 +240,21 @@ namespace PriveTecKierowcy.Tests
             UstawPremieNetto();
             Wyplata w = Pasek("P1", 5000m);
             Wyplata powyzej = Pasek("P2", 8000m);
+            var zleceniobiorca = new Pracownik { Kod = "U1", Nazwisko = "NazwiskoU1", Imię = "Imię" };
+            KadryModule.GetInstance(session).Pracownicy.AddRow(zleceniobiorca);
+            Wyplata umowa = new WyplataUmowa(lista, zleceniobiorca);
+            place.Wyplaty.AddRow(umowa);
+            place.WypElementy.AddRow(new WypElement(umowa, place.DefElementow.WgNazwy["Płaca zasadnicza"]) { Wartosc = 5000m });
             var cx = Gospodarz.Kontekst(session, lista);
             var worker = new WorkersPremiujPracownikaDoNetto(cx);
 
-            string xlsx = Arkusz(".xlsx", ("Nazwisko P1", "P1", 5000), ("Nazwisko P2", "P2", 5000), ("Obcy", "X9", 5000));
+            string xlsx = Arkusz(".xlsx", ("Nazwisko P1", "P1", 5000), ("Nazwisko P2", "P2", 5000), ("Obcy", "X9", 5000), ("Umowa", "U1", 5000));
             Assert.Equal("Koniec importu. Więcej szczegołów w logu", Tekst(Importuj(worker.ActionPremiuj, cx, xlsx)));
 
             Assert.Equal(1579m, Element(w, "Premia netto"));
             Assert.Equal(5000.04m, w.Wartosc.Value);
+            // Wypłata z umowy jest premiowana tak samo jak z etatu.
+            Assert.Equal(1579m, Element(umowa, "Premia netto"));
             // Wypłata netto ponad kwotą (6080) nie jest obniżana.
             Assert.Null(Element(powyzej, "Premia netto"));
             Assert.Equal(6080m, powyzej.Wartosc.Value);
@@ -254,11 +265,11 @@ namespace PriveTecKierowcy.Tests
         public void KwotaBezL4_ChorobowePomijaneWKwocieWyplaty()
         {
             // Netto: płaca 3800 + chorobowe 380 + 380 = 4560; do 5000 brakuje 440 (x = 579),
-            // a bez chorobowego 1200 (x = 1579). Import odlicza chorobowe przy KwotaBezL4 wyłączonym,
-            // premiowanie do netto - przy włączonym.
+            // a bez chorobowego 1200 (x = 1579). Import i premiowanie do netto odliczają chorobowe przy
+            // włączonym KwotaBezL4.
             var przypadki = new (bool kwotaBezL4, bool import, decimal premia)[]
             {
-                (false, true, 1579m), (true, true, 579m), (false, false, 579m), (true, false, 1579m),
+                (false, true, 579m), (true, true, 1579m), (false, false, 579m), (true, false, 1579m),
             };
             int i = 0;
             foreach (var p in przypadki)

@@ -121,7 +121,7 @@ namespace PriveTecKierowcy.Tests
             strona.DodatkiMapowanie.Add(new DodatekPlikEnovaMapping(session) { Supertacho = "Sanitariaty", DefinicjaElementu = sanitariaty });
             strona.Kraje.Add(new MapowanieKrajEnova(session) { KrajSymbolZrodl = "D", KrajSymbolDoc = "DE" });
             foreach (System.Collections.IList lista in new System.Collections.IList[] { strona.Strefy, strona.Dni, strona.Nieobecnosci, strona.DodatkiKraje, strona.DodatkiMapowanie, strona.Kraje })
-                ((ICommittable)lista[0]).OnCommitted(strona.Context);
+                Assert.Null(((ICommittable)lista[0]).OnCommitted(strona.Context));
 
             // Druga strona wczytuje zapisane tabele; zmieniony wiersz zapisuje je ponownie w całości.
             UstawieniaKierowcy druga = Strona(session);
@@ -148,6 +148,12 @@ namespace PriveTecKierowcy.Tests
             Assert.Same(sanitariaty, mapowanie.DefinicjaElementu);
             Assert.False(mapowanie.Uzywaj);
             Assert.Equal(new[] { "D>AT", "F>FR" }, u.mapowanieKraje.Select(k => k.KrajSymbolZrodl + ">" + k.KrajSymbolDoc));
+
+            // Wiersz zatwierdzony poza stroną (bez listy w kontekście) nie zapisuje się i zgłasza to.
+            Context bezListy = Gospodarz.Kontekst(session);
+            foreach (ICommittable wiersz in new ICommittable[] { new StrefaPlikEnova(session), new DzienPlikEnova(session), new NieobecnoscPlikEnova(session),
+                new DodatekPlikEnova(session), new DodatekPlikEnovaMapping(session), new MapowanieKrajEnova(session) })
+                Assert.Equal("Błąd zapisu", Assert.IsType<Soneta.Business.UI.MessageBoxInformation>(wiersz.OnCommitted(bezListy)).Text);
         }
 
         [Fact]

@@ -368,8 +368,7 @@ namespace enova365.pridarex.Kierowcy._dodatek.Workers
                     }
                 }
 
-                var infoWorkerInfo = new WyplataEtatWorker();
-                infoWorkerInfo.Wypłata = (WyplataEtat)wyplata;
+                var infoWorkerInfo = GetWyplataInfoWorker(wyplata);
                 Currency wyplataBrutto = GetWyplataBrutto(wyplata);
                 using (ITransaction tran = wyplata.Session.Logout(true))
                 {
@@ -408,8 +407,7 @@ namespace enova365.pridarex.Kierowcy._dodatek.Workers
 
         private static Currency GetWyplataBrutto(Wyplata wyplata)
         {
-            WyplataEtatWorker getWyplataBrutto = new WyplataEtatWorker();
-            getWyplataBrutto.Wypłata = (WyplataEtat)wyplata;
+            Wyplata.InfoWorker getWyplataBrutto = GetWyplataInfoWorker(wyplata);
             return getWyplataBrutto.Brutto;
         }
 
@@ -514,7 +512,7 @@ namespace enova365.pridarex.Kierowcy._dodatek.Workers
             sprElementZAjectaok = SprawdzCzyPremiowacZajecia(wyplata);
 
             decimal chorobowaL4 = default;
-            if (!cfgPremiujNetto.KwotaBezL4)
+            if (cfgPremiujNetto.KwotaBezL4)
             {
                 chorobowaL4 = GetKwotaL4(wyplata, premiujOd);
             }

@@ -184,8 +184,8 @@ namespace enova365.pridarex.Kierowcy._dodatek.Workers
                 {
                     IWorkbook lp;
 
-                    // The match is case-sensitive, so ".XLS" and ".xlsx" both go to XSSFWorkbook.
-                    if (fname.EndsWith(".xls"))
+                    // The match ignores case, so ".XLS" goes to HSSFWorkbook and ".xlsx" to XSSFWorkbook.
+                    if (fname.EndsWith(".xls", StringComparison.OrdinalIgnoreCase))
                     {
                         lp = new HSSFWorkbook(st);
                     }
@@ -230,8 +230,7 @@ namespace enova365.pridarex.Kierowcy._dodatek.Workers
                         data.KodEnova = enovaId;
                         // An empty or text amount makes double.Parse throw. The outer catch then
                         // aborts the whole file before anything is applied. A numeric cell arrives
-                        // with a comma separator, so parsing relies on a culture that uses a
-                        // decimal comma. For example, 1234.5 becomes "1234,5".
+                        // as text in the current culture, the one double.Parse reads it with.
                         data.PrzelewKwota = double.Parse(kwota);
 
                         tmpLista.Add(data);
@@ -269,7 +268,7 @@ namespace enova365.pridarex.Kierowcy._dodatek.Workers
                 string typ = value.CellType.ToString();
                 if (typ == "Numeric")
                 {
-                    wynik = value.NumericCellValue.ToString().Replace(".", ",");
+                    wynik = value.NumericCellValue.ToString();
                 }
 
                 else if (typ == "String")
@@ -368,7 +367,7 @@ namespace enova365.pridarex.Kierowcy._dodatek.Workers
                 {
                     IWorkbook lp;
 
-                    if (fname.EndsWith(".xls"))
+                    if (fname.EndsWith(".xls", StringComparison.OrdinalIgnoreCase))
                     {
                         lp = new HSSFWorkbook(st);
                     }
@@ -446,7 +445,7 @@ namespace enova365.pridarex.Kierowcy._dodatek.Workers
                 string typ = value.CellType.ToString();
                 if (typ == "Numeric")
                 {
-                    wynik = value.NumericCellValue.ToString().Replace(".", ",");
+                    wynik = value.NumericCellValue.ToString();
                 }
 
                 else if (typ == "String")

@@ -3,6 +3,7 @@ using System.IO;
 using System.Runtime.Serialization.Json;
 
 using Soneta.Business;
+using Soneta.Business.UI;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
@@ -55,14 +56,14 @@ namespace enova365.pridarex.Kierowcy._dodatek._config.model
 
         /// <summary>
         /// After commit, the whole list is gathered from the context and written back to storage.
-        /// The save result does not change the return value.
+        /// A failed save is returned as an error message.
         /// </summary>
         public object OnCommitted(Context cx)
         {
             ArrayDodatekPlikEnova array = configEKCP.getlistfromcxDodatek(cx) as ArrayDodatekPlikEnova;
             string wynikZapisu = configEKCP.ZapiszListeDoXMLDodatek(array, cx.Session);
             if (wynikZapisu == "Zapisano") { return null; }
-            else { return null; }
+            else { return new MessageBoxInformation("Ustawienia kierowców") { Text = wynikZapisu, Type = MessageBoxInformationType.Error }; }
         }
 
         public object OnCommitting(Context cx)

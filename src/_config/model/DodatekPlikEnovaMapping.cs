@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Soneta.Business;
+using Soneta.Business.UI;
 using enova365.pridarex.Kierowcy._dodatek._config;
 
 namespace PriveTec.Kierowcy._dodatek._config.model
@@ -48,8 +49,8 @@ namespace PriveTec.Kierowcy._dodatek._config.model
         /// </summary>
         public object OnCommitted(Context cx)
         {
-            configEKCP.ZapiszListeDoXMLDodatekMapping(configEKCP.getlistfromcxDodatekMapping(cx) as ArrayDodatekPlikEnovaMapping, cx.Session);
-            return null;
+            string zap = configEKCP.ZapiszListeDoXMLDodatekMapping(configEKCP.getlistfromcxDodatekMapping(cx) as ArrayDodatekPlikEnovaMapping, cx.Session);
+            return zap == "Zapisano" ? null : new MessageBoxInformation("Ustawienia kierowców") { Text = zap, Type = MessageBoxInformationType.Error };
         }
 
         public object OnCommitting(Context cx)

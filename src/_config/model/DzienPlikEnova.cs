@@ -1,6 +1,7 @@
 using System.Runtime.Serialization.Json;
 
 using Soneta.Business;
+using Soneta.Business.UI;
 
 namespace enova365.pridarex.Kierowcy._dodatek._config.model
 {
@@ -42,14 +43,14 @@ namespace enova365.pridarex.Kierowcy._dodatek._config.model
 
         /// <summary>
         /// After commit, the whole day list is gathered from the context and written back to
-        /// storage. The save result does not change the return value.
+        /// storage. A failed save is returned as an error message.
         /// </summary>
         public object OnCommitted(Context cx)
         {
             ArrayDzienPlikEnova array = configEKCP.getlistfromcxDzien(cx) as ArrayDzienPlikEnova;
             string wynikZapisu = configEKCP.ZapiszListeDoXMLDzien(array, cx.Session);
             if (wynikZapisu == "Zapisano") { return null; }
-            else { return null; }
+            else { return new MessageBoxInformation("Ustawienia kierowców") { Text = wynikZapisu, Type = MessageBoxInformationType.Error }; }
         }
 
         public object OnCommitting(Context cx)

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Soneta.Business;
+using Soneta.Business.UI;
 using enova365.pridarex.Kierowcy._dodatek._config;
 
 namespace PriveTec.Kierowcy._dodatek._config.model
@@ -42,8 +43,8 @@ namespace PriveTec.Kierowcy._dodatek._config.model
         /// </summary>
         public object OnCommitted(Context cx)
         {
-            configEKCP.ZapiszListeDoXMLKraj(configEKCP.getlistfromcxKraj(cx) as ArrayMapowanieKrajEnova, cx.Session);
-            return null;
+            string zap = configEKCP.ZapiszListeDoXMLKraj(configEKCP.getlistfromcxKraj(cx) as ArrayMapowanieKrajEnova, cx.Session);
+            return zap == "Zapisano" ? null : new MessageBoxInformation("Ustawienia kierowców") { Text = zap, Type = MessageBoxInformationType.Error };
         }
 
         public object OnCommitting(Context cx)

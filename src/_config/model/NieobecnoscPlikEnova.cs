@@ -1,4 +1,5 @@
 using Soneta.Business;
+using Soneta.Business.UI;
 using Soneta.Kalend;
 using System;
 using System.Collections;
@@ -101,7 +102,7 @@ namespace enova365.pridarex.Kierowcy._dodatek._config.model
             if (zap == "Zapisano")
                 return null;
             else
-                return null;
+                return new MessageBoxInformation("Ustawienia kierowców") { Text = zap, Type = MessageBoxInformationType.Error };
         }
         public object OnCommitting(Context cx)
         {       
