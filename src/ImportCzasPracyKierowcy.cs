@@ -303,18 +303,17 @@ namespace enova365.pridarex.Kierowcy._dodatek
                     {
                         foreach (KalDzienUrlop kdau in listaUrlopow)
                         {
-                            // Selects this employee's absences that lie wholly within the period,
-                            // meaning From >= Start and To <= Stop.
+                            // Selects this employee's absences that overlap the period, meaning
+                            // From <= Stop and To >= Start.
                             SubTable subTable = kalendarz.NieobecnosciIdx.WgPracownik[pracownik];
-                            RowCondition rc1 = new FieldCondition.GreaterEqual("Okres.From", kdau.Start);
-                            rc1 &= new FieldCondition.LessEqual("Okres.To", kdau.Stop);
+                            RowCondition rc1 = new FieldCondition.LessEqual("Okres.From", kdau.Stop);
+                            rc1 &= new FieldCondition.GreaterEqual("Okres.To", kdau.Start);
                             subTable = subTable[rc1];
 
                             bool wydLuk = false;
-                            // The period is skipped only when exactly one such absence exists.
-                            // With none, or with two or more, a new absence covering the whole
-                            // period is added.
-                            if (subTable.Count == 1) wydLuk = true;
+                            // The period is skipped when any such absence exists. With none, a new
+                            // absence covering the whole period is added.
+                            if (subTable.Count > 0) wydLuk = true;
                             if (!wydLuk)
                             {
                                 using (ITransaction t = Session.Logout(true))

@@ -1029,16 +1029,15 @@ namespace enova365.pridarex.Kierowcy._dodatek
 
                             foreach (other.KalDzienUrlop dmg in nieobecnosciDni)
                             {
-                                // Takes the existing absences of this employee whose whole period
-                                // lies inside the run. Their count decides below whether a new
-                                // absence is added.
+                                // Takes the existing absences of this employee that overlap the
+                                // run. With any of them no new absence is added.
                                 SubTable st = kalMod.NieobecnosciIdx.WgPracownik[pracownik];
                                 //nieobecnosci pokrywające okres
-                                RowCondition warunek = new FieldCondition.GreaterEqual("Okres.From", dmg.Start);
-                                warunek &= new FieldCondition.LessEqual("Okres.To", dmg.Stop);
+                                RowCondition warunek = new FieldCondition.LessEqual("Okres.From", dmg.Stop);
+                                warunek &= new FieldCondition.GreaterEqual("Okres.To", dmg.Start);
                                 st = st[warunek];
                                 bool nieobecnosciWokresieNieIstnieja = false;
-                                if (st.Count == 1)
+                                if (st.Count > 0)
                                     nieobecnosciWokresieNieIstnieja = true;
 
                                 if (!nieobecnosciWokresieNieIstnieja)
@@ -1115,15 +1114,16 @@ namespace enova365.pridarex.Kierowcy._dodatek
                         }
 
                         // The captured component is matched to a mapping of type Plik by its
-                        // name. Without a matching mapping only an error is logged.
+                        // name and goes on the last work day created in this run. Without a
+                        // matching mapping, or without its zone definition, only an error is logged.
                         if (strefaPracaWniedzieleIswieta != null)
                         {
                             var nadgAWN1 = ustawieniaEnova.strefaPlikEnovaList.Where(s => s.StrefaPlik == Map4TransStrefa.StrefaTyp.Plik && s.Nazwa == strefaPracaWniedzieleIswieta.Name).FirstOrDefault();
-                            if (nadgAWN1 != null)
+                            if (nadgAWN1 != null && nadgAWN1.DefinicjaStrefy != null)
                             {
                                 using (ITransaction t = Session.Logout(true))
                                 {
-                                    var dp = pracownik.DniPracy[dzienPracyOstatni.Data];
+                                    var dp = dzienPracyOstatni != null ? pracownik.DniPracy[dzienPracyOstatni.Data] : null;
                                     if (dp != null)
                                     {
                                         StrefaPracy s = new Soneta.Kalend.StrefaPracy(dp);
@@ -1134,6 +1134,11 @@ namespace enova365.pridarex.Kierowcy._dodatek
                                     }
                                     t.Commit();
                                 }
+                            }
+                            else if (nadgAWN1 != null)
+                            {
+                                //nie wybrano definicji strefy
+                                ListaBledow = SprawdzDuplikaty(ListaBledow, "Dla strefy: " + nadgAWN1.Nazwa + " nie wybrano definicji strefy.");
                             }
                             else
                             {

@@ -47,7 +47,7 @@ namespace enova365.pridarex.Kierowcy._dodatek.model
                 }
                 else if (child.Attributes["Name"].Value == "Diety")
                 {
-                    Diety = Convert.ToDouble(child.Attributes["Value"].Value.Replace('.',','));
+                    Diety = Convert.ToDouble(child.Attributes["Value"].Value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
 
                 }
                 else if (child.Attributes["Name"].Value == "Czas")
