@@ -134,6 +134,8 @@ namespace Soneta.Types
         public static Currency operator -(DoubleCy a, Currency b) => (Currency)a - b;
         public static bool operator <(Currency a, DoubleCy b) => a < (Currency)b;
         public static bool operator >(Currency a, DoubleCy b) => a > (Currency)b;
+        public static bool operator <=(Currency a, DoubleCy b) => a <= (Currency)b;
+        public static bool operator >=(Currency a, DoubleCy b) => a >= (Currency)b;
         public static bool operator <=(DoubleCy a, DoubleCy b) => a.Value <= b.Value;
         public static bool operator >=(DoubleCy a, DoubleCy b) => a.Value >= b.Value;
         public override string ToString() => ((Currency)this).ToString();

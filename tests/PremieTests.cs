@@ -267,9 +267,11 @@ namespace PriveTecKierowcy.Tests
             // Netto: płaca 3800 + chorobowe 380 + 380 = 4560; do 5000 brakuje 440 (x = 579),
             // a bez chorobowego 1200 (x = 1579). Import i premiowanie do netto odliczają chorobowe przy
             // włączonym KwotaBezL4.
-            var przypadki = new (bool kwotaBezL4, bool import, decimal premia)[]
+            // Netto 4560 ponad kwotą 4500, ale bez chorobowego (3800) poniżej niej: 3800 + 0,76 x >= 4500.
+            var przypadki = new (bool kwotaBezL4, bool import, double kwota, decimal premia)[]
             {
-                (false, true, 579m), (true, true, 1579m), (false, false, 579m), (true, false, 1579m),
+                (false, true, 5000, 579m), (true, true, 5000, 1579m), (false, false, 5000, 579m), (true, false, 5000, 1579m),
+                (true, true, 4500, 922m),
             };
             int i = 0;
             foreach (var p in przypadki)
@@ -281,7 +283,7 @@ namespace PriveTecKierowcy.Tests
                 Func<Context, object> akcja = p.import
                     ? new WorkerPremiujPracownika(cx).ActionPremiujNetto
                     : new WorkersPremiujPracownikaDoNetto(cx).ActionPremiuj;
-                Importuj(akcja, cx, Arkusz(".xlsx", ("Nazwisko", kod, 5000)));
+                Importuj(akcja, cx, Arkusz(".xlsx", ("Nazwisko", kod, p.kwota)));
                 Assert.Equal(p.premia, Element(w, "Premia netto"));
             }
 

@@ -529,7 +529,7 @@ namespace enova365.pridarex.Kierowcy._dodatek.Workers
                 }
             }
             var wyplataObecnaWartosc = GetKwotaWyplaty(wyplata, premiujOd);
-            if (wyplataObecnaWartosc >= PremiujDo)
+            if (wyplataObecnaWartosc - getKwotaL4 >= PremiujDo)
             {
                 LogEnova.WriteLine($"Pracownik: {wyplata.Pracownik}: Kwota enova wyższa niż plik - pominięto.");
             }
