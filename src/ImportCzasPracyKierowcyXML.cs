@@ -1013,6 +1013,7 @@ namespace enova365.pridarex.Kierowcy._dodatek
                         //Nieobecność nie ma w rozliczanych dniach, jak nie zadziała knfiguracja nie ma akcji
                         foreach (NieobecnoscPlikEnova due in ustawieniaEnova.nieobecnoscPlikEnovaList)
                         {
+                            if (!due.Uzywaj) continue;
                             if (due.DefinicjaNieobecnosci == null)
                             {
                                 log.WriteLine("Brak definicji obecności dla dnia: " + due.DefinicjaNieobecnosciST);

@@ -263,11 +263,13 @@ namespace PriveTecKierowcy.Tests
             NieobecnoscPlikEnova2.ZapiszGrupyConfig(new List<NieobecnoscPlikEnova> {
                 new NieobecnoscPlikEnova(session) { DefinicjaNieobecnosciST = "U", DefinicjaNieobecnosci = kal.DefNieobecnosci[DefinicjaNieobecnosci.UrlopWypoczynkowy], NaZadanie = true },
                 new NieobecnoscPlikEnova(session) { DefinicjaNieobecnosciST = "Uo", DefinicjaNieobecnosci = kal.DefNieobecnosci[new Guid("00000000-0006-0005-0011-000000000000")], NaZadanie = true },
-                new NieobecnoscPlikEnova(session) { DefinicjaNieobecnosciST = "Nn" } }, session);
+                new NieobecnoscPlikEnova(session) { DefinicjaNieobecnosciST = "Nn" },
+                new NieobecnoscPlikEnova(session) { DefinicjaNieobecnosciST = "C", DefinicjaNieobecnosci = kal.DefNieobecnosci[new Guid("00000000-0006-0005-0003-000000000000")], Uzywaj = false } }, session);
             var filtr = Gospodarz.Filtr<ImportCzasPracyKierowcyXML>(session);
             string arkusz = Arkusz(Dzien("2024-03-04", "U", "Planowany wymiar=8:00") + Dzien("2024-03-05", "U", "Planowany wymiar=8:00")
                 + Dzien("2024-03-06", "P", "Suma pracy=8:00") + Dzien("2024-03-07", "U", "Planowany wymiar=8:00")
-                + Dzien("2024-03-08", "Uo", "Planowany wymiar=8:00") + Dzien("2024-03-11", "P", "Suma pracy=8:00"));
+                + Dzien("2024-03-08", "Uo", "Planowany wymiar=8:00") + Dzien("2024-03-11", "P", "Suma pracy=8:00")
+                + Dzien("2024-03-12", "C", "Planowany wymiar=8:00") + Dzien("2024-03-13", "P", "Suma pracy=8:00"));
 
             Importuj(filtr, plik: arkusz);
             Importuj(filtr, plik: arkusz);

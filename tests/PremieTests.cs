@@ -201,6 +201,13 @@ namespace PriveTecKierowcy.Tests
                 lista.Zatwierdzona = false;
             }
             Assert.Single(w.Elementy);
+
+            // Bez definicji premii netto żaden import niczego nie zmienia i mówi o tym.
+            Ustaw((configEKCP.nazwaDefinicjaElementuPremiaNetto, ""));
+            foreach (var akcja in akcje)
+                Assert.Equal("Błędna konfiguracja - Brak definicji Premii w konfiguracji",
+                    Tekst(Importuj(akcja, Gospodarz.Kontekst(session, lista), Arkusz(".xlsx", ("Nazwisko P1", "P1", 9000)))));
+            Assert.Single(w.Elementy);
         }
 
         [Fact]

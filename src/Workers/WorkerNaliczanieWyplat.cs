@@ -244,7 +244,10 @@ namespace enova365.pridarex.Kierowcy._dodatek.Workers
                          MessageBoxInformationType.Information);
 
                 // Rows are applied only after the whole sheet has parsed, all in one call.
-                WorkerListaPlac_e.PremiujPracownikaListaPlac(prms.Session, LogEnova,ListaPlac, tmpLista, prms.RodzajPrem);
+                var wynik = (MessageBoxInformation)WorkerListaPlac_e.PremiujPracownikaListaPlac(prms.Session, LogEnova,ListaPlac, tmpLista, prms.RodzajPrem);
+                // A wrong configuration is answered with its message; nothing was applied.
+                if (wynik.Text.StartsWith("Błędna konfiguracja"))
+                    return wynik;
 
                 return MsgBox.Show("Import Excel", "Koniec importu. Więcej szczegołów w logu",
                          MessageBoxInformationType.Information);
@@ -418,7 +421,10 @@ namespace enova365.pridarex.Kierowcy._dodatek.Workers
                          MessageBoxInformationType.Information);
 
                 // Unlike the bonus import, no RodzajPrem is passed here.
-                WorkerListaPlac_e.PremiujPracownikaWyplatyDoNetto(prms.Session, LogEnova,ListaPlac, tmpLista);
+                var wynik = (MessageBoxInformation)WorkerListaPlac_e.PremiujPracownikaWyplatyDoNetto(prms.Session, LogEnova,ListaPlac, tmpLista);
+                // A wrong configuration is answered with its message; nothing was applied.
+                if (wynik.Text.StartsWith("Błędna konfiguracja"))
+                    return wynik;
 
                 return MsgBox.Show("Import Excel", "Koniec importu. Więcej szczegołów w logu",
                            MessageBoxInformationType.Information);
