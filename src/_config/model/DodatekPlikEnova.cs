@@ -109,7 +109,7 @@ namespace enova365.pridarex.Kierowcy._dodatek._config.model
         /// <summary>
         /// Storage path shared by reads and writes of this table.
         /// </summary>
-        private static string sciezkaDoPlikuUstawienStrefaPlik = "ustawieniaPRIDAREX/enova365erpitKierowcyMapDodatek_JSON";
+        private static string sciezkaDoPlikuMapowania = "ustawieniaPRIDAREX/" + configEKCP.sProductName + "MapDodatek_JSON";
 
         public Soneta.Place.DefinicjaElementu DefinicjaElementu
         {
@@ -124,69 +124,69 @@ namespace enova365.pridarex.Kierowcy._dodatek._config.model
         }
 
         /// <summary>
-        /// Metoda pobiera listę grup kartotek z pliku wersji 2.
+        /// Metoda pobiera listę mapowań dodatków z pliku wersji 2.
         /// </summary>
         /// <param name="session"></param>
         /// <returns></returns>
         public static List<DodatekPlikEnova2> PobierzGrupy(Session session)
         {
-            List<DodatekPlikEnova2> big = new List<DodatekPlikEnova2>();
+            List<DodatekPlikEnova2> lista = new List<DodatekPlikEnova2>();
 
             string JSONz_Pliku = PobierzJSON(session);
-            big = DeserializerJSON(JSONz_Pliku);
+            lista = DeserializerJSON(JSONz_Pliku);
 
-            return big;
+            return lista;
         }
 
         /// <summary>
         /// [Metoda nowa w obsłudze XML]
-        /// Metoda pobiera listę grup kartotek z pliku wersji wersji 2. na listę do użytku wersji 1.
+        /// Metoda pobiera listę mapowań dodatków z pliku wersji 2. na listę do użytku wersji 1.
         /// </summary>
         /// <param name="session"></param>
         /// <returns></returns>
         public static List<DodatekPlikEnova> PobierzGrupyConfig(Session session)
         {
-            List<DodatekPlikEnova2> big = PobierzGrupy(session);
-            return castToMapowaniePlatnosci(big, session);
+            List<DodatekPlikEnova2> lista = PobierzGrupy(session);
+            return castToConfig(lista, session);
         }
 
         /// <summary>
-        /// Zapisuje grupy kartotek do pliku.
+        /// Zapisuje mapowania dodatków do pliku.
         /// </summary>
-        /// <param name="list">List W1 Grup do zapisu</param>
+        /// <param name="list">Lista mapowań do zapisu</param>
         /// <returns>Przypisuje wartość "Zapisano" lub "Błąd zapisu"</returns>
         /// 
         public static string ZapiszGrupyConfig(List<DodatekPlikEnova> list, Session session)
         {
             string result = "";
-            List<DodatekPlikEnova2> big = castToMapowaniePlatnosci2(list);
-            string JSON = SerializeJSON(big);
+            List<DodatekPlikEnova2> lista = castFromConfig(list);
+            string JSON = SerializeJSON(lista);
             bool b = ZapiszJSON(session, JSON);
             if (b) { result = "Zapisano"; } else { result = "Błąd zapisu"; }
             return result;
         }
 
         /// <summary>
-        /// Konwertuje listę grup kartotek wersji 2. na wersję 1.
+        /// Konwertuje listę mapowań dodatków wersji 2. na wersję 1.
         /// </summary>
-        /// <returns>List GrupaKartoteki 1</returns>
+        /// <returns>Lista mapowań wersji 1</returns>
         /// 
-        private static List<DodatekPlikEnova> castToMapowaniePlatnosci(List<DodatekPlikEnova2> listaGrKD, Session session)
+        private static List<DodatekPlikEnova> castToConfig(List<DodatekPlikEnova2> lista, Session session)
         {
             List<DodatekPlikEnova> result = new List<DodatekPlikEnova>();
-            foreach (DodatekPlikEnova2 gp in listaGrKD)
+            foreach (DodatekPlikEnova2 gp in lista)
             {
-                Soneta.Place.DefinicjaElementu sGH = null;
+                Soneta.Place.DefinicjaElementu definicja = null;
                 if (!string.IsNullOrEmpty(gp.DefinicjaElemetuNazwa))
                 {
                     try
                     {
-                        sGH = Soneta.Kadry.KadryModule.GetInstance(session).Place.DefElementow.WgNazwy[gp.DefinicjaElemetuNazwa];
+                        definicja = Soneta.Kadry.KadryModule.GetInstance(session).Place.DefElementow.WgNazwy[gp.DefinicjaElemetuNazwa];
                     }
                     catch { }
                 }
 
-                result.Add(new DodatekPlikEnova(session) { DefinicjaElementu = sGH, KrajDodatekST = gp.KrajDodatekST, Uzywaj = gp.Uzywaj });
+                result.Add(new DodatekPlikEnova(session) { DefinicjaElementu = definicja, KrajDodatekST = gp.KrajDodatekST, Uzywaj = gp.Uzywaj });
             }
 
             return result;
@@ -195,7 +195,7 @@ namespace enova365.pridarex.Kierowcy._dodatek._config.model
         /// <summary>
         /// Rows whose definition is null serialize with a null name.
         /// </summary>
-        private static List<DodatekPlikEnova2> castToMapowaniePlatnosci2(List<DodatekPlikEnova> list)
+        private static List<DodatekPlikEnova2> castFromConfig(List<DodatekPlikEnova> list)
         {
             List<DodatekPlikEnova2> result = new List<DodatekPlikEnova2>();
             foreach (DodatekPlikEnova gp in list)
@@ -207,31 +207,31 @@ namespace enova365.pridarex.Kierowcy._dodatek._config.model
         }
 
         /// <summary>
-        /// Metoda odczytuje listę grup kartotek z obiektu JSON. 
+        /// Metoda odczytuje listę mapowań dodatków z obiektu JSON. 
         /// </summary>
         /// <param name="JSON">Obiekt JSON</param>
-        /// <returns>Zwraca listę grup w W2</returns>
+        /// <returns>Zwraca listę mapowań wersji 2</returns>
         /// 
         private static List<DodatekPlikEnova2> DeserializerJSON(string JSON)
         {
-            List<DodatekPlikEnova2> big = new List<DodatekPlikEnova2>();
+            List<DodatekPlikEnova2> lista = new List<DodatekPlikEnova2>();
 
             if (string.IsNullOrEmpty(JSON))
-                return big;
+                return lista;
 
             // The serializer detects UTF-16 input, so encoding with Unicode is read correctly.
             using (MemoryStream ms = new MemoryStream(System.Text.Encoding.Unicode.GetBytes(JSON)))
             {
                 DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(List<DodatekPlikEnova2>));
-                big = (List<DodatekPlikEnova2>)ser.ReadObject(ms);
+                lista = (List<DodatekPlikEnova2>)ser.ReadObject(ms);
             }
-            return big;
+            return lista;
         }
 
         /// <summary>
-        /// Serializuje listę grup kartotek do obiektu JSON.
+        /// Serializuje listę mapowań dodatków do obiektu JSON.
         /// </summary>
-        /// <param name="lista">Lista W2 grup do serializacji</param>
+        /// <param name="lista">Lista mapowań wersji 2 do serializacji</param>
         /// <returns>Zwraca ciąg znaków JSON</returns>
         /// 
         private static string SerializeJSON(List<DodatekPlikEnova2> lista)
@@ -258,7 +258,7 @@ namespace enova365.pridarex.Kierowcy._dodatek._config.model
         private static string PobierzJSON(Session session)
         {
             string JSON = "";
-            string nazwaPliku = sciezkaDoPlikuUstawienStrefaPlik;
+            string nazwaPliku = sciezkaDoPlikuMapowania;
 
             try
             {
@@ -286,7 +286,7 @@ namespace enova365.pridarex.Kierowcy._dodatek._config.model
         /// 
         private static bool ZapiszJSON(Session session, string JSON)
         {
-            string nazwaPliku = sciezkaDoPlikuUstawienStrefaPlik;
+            string nazwaPliku = sciezkaDoPlikuMapowania;
             try
             {
                 IStorageProvider provider = session.Login.StorageProvider;

@@ -72,7 +72,7 @@ namespace PriveTec.Kierowcy._dodatek._config.model
     [DataContract]
     public class DodatekPlikEnovaMapping2
     {
-        private static string sciezkaDoPlikuUstawienStrefaPlik = "ustawieniaPRIDAREX/" + configEKCP.sProductName + "MapDodatekMapping_JSON";
+        private static string sciezkaDoPlikuMapowania = "ustawieniaPRIDAREX/" + configEKCP.sProductName + "MapDodatekMapping_JSON";
 
         [DataMember(Name = "Supertacho")]
         public string Supertacho { get; set; }
@@ -86,7 +86,7 @@ namespace PriveTec.Kierowcy._dodatek._config.model
         public static List<DodatekPlikEnovaMapping> PobierzGrupyConfig(Session session)
         {
             List<DodatekPlikEnovaMapping> res = new List<DodatekPlikEnovaMapping>();
-            foreach (DodatekPlikEnovaMapping2 t in configEKCP.DeserializerJSON<DodatekPlikEnovaMapping2>(configEKCP.PobierzJSON(session, sciezkaDoPlikuUstawienStrefaPlik)))
+            foreach (DodatekPlikEnovaMapping2 t in configEKCP.DeserializerJSON<DodatekPlikEnovaMapping2>(configEKCP.PobierzJSON(session, sciezkaDoPlikuMapowania)))
             {
                 Soneta.Place.DefinicjaElementu def = null;
                 if (!string.IsNullOrEmpty(t.DefinicjaElementuNazwa))
@@ -105,7 +105,7 @@ namespace PriveTec.Kierowcy._dodatek._config.model
             {
                 list2.Add(new DodatekPlikEnovaMapping2() { Supertacho = t.Supertacho, DefinicjaElementuNazwa = t.DefinicjaElementu?.Nazwa, Uzywaj = t.Uzywaj });
             }
-            bool zap = configEKCP.ZapiszJSON(session, sciezkaDoPlikuUstawienStrefaPlik, configEKCP.SerializeJSON(list2));
+            bool zap = configEKCP.ZapiszJSON(session, sciezkaDoPlikuMapowania, configEKCP.SerializeJSON(list2));
             return zap ? "Zapisano" : "Błąd zapisu";
         }
     }

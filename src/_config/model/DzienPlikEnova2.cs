@@ -23,7 +23,7 @@ namespace enova365.pridarex.Kierowcy._dodatek._config.model
         /// Storage path for the day mappings. The zone and absence classes use the same prefix with
         /// other suffixes, so each mapping kind keeps its own file.
         /// </summary>
-        private static string sciezkaDoPlikuUstawienStrefaPlik = "ustawieniaPRIDAREX/" + configEKCP.sProductName + "MapDzien_JSON";
+        private static string sciezkaDoPlikuMapowania = "ustawieniaPRIDAREX/" + configEKCP.sProductName + "MapDzien_JSON";
         #region [Props]		
 
         [DataMember(Name = "Nazwa")]
@@ -73,14 +73,14 @@ namespace enova365.pridarex.Kierowcy._dodatek._config.model
 
 
             List<DzienPlikEnova2> res = PobierzGrupy(session);
-            return castToMapowaniePlatnosci(res, session);
+            return castToConfig(res, session);
 
         }
 
         public static string ZapiszGrupyConfig(List<DzienPlikEnova> list, Session session)
         {
             string res = "";
-            List<DzienPlikEnova2> list2 = castToMapowaniePlatnosci2(list);
+            List<DzienPlikEnova2> list2 = castFromConfig(list);
 
             string JSON = SerializeJSON(list2);
             bool zap = ZapiszJSON(session, JSON);
@@ -97,10 +97,10 @@ namespace enova365.pridarex.Kierowcy._dodatek._config.model
 
         }
 
-        private static List<DzienPlikEnova> castToMapowaniePlatnosci(List<DzienPlikEnova2> listaGrKD, Soneta.Business.Session session)
+        private static List<DzienPlikEnova> castToConfig(List<DzienPlikEnova2> lista, Soneta.Business.Session session)
         {
             List<DzienPlikEnova> res = new List<DzienPlikEnova>();
-            foreach (DzienPlikEnova2 t in listaGrKD)
+            foreach (DzienPlikEnova2 t in lista)
             {
 
 
@@ -125,7 +125,7 @@ namespace enova365.pridarex.Kierowcy._dodatek._config.model
             return res;
         }
 
-        private static List<DzienPlikEnova2> castToMapowaniePlatnosci2(List<DzienPlikEnova> list)
+        private static List<DzienPlikEnova2> castFromConfig(List<DzienPlikEnova> list)
         {
             List<DzienPlikEnova2> res = new List<DzienPlikEnova2>();
             foreach (DzienPlikEnova t in list)
@@ -170,7 +170,7 @@ namespace enova365.pridarex.Kierowcy._dodatek._config.model
         private static string PobierzJSON(Session session)
         {
             string res = "";
-            string sciezkaDoPlikuS = sciezkaDoPlikuUstawienStrefaPlik;
+            string sciezkaDoPlikuS = sciezkaDoPlikuMapowania;
             try
             {
                 var storage = session.Login.StorageProvider;
@@ -190,7 +190,7 @@ namespace enova365.pridarex.Kierowcy._dodatek._config.model
 
         private static bool ZapiszJSON(Session session, string JSON)
         {
-            string sciezkaDoPlikuS = sciezkaDoPlikuUstawienStrefaPlik;
+            string sciezkaDoPlikuS = sciezkaDoPlikuMapowania;
             try
             {
                 var storage = session.Login.StorageProvider;

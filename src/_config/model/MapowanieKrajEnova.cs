@@ -63,7 +63,7 @@ namespace PriveTec.Kierowcy._dodatek._config.model
     [DataContract]
     public class MapowanieKrajEnova2
     {
-        private static string sciezkaDoPlikuUstawienStrefaPlik = "ustawieniaPRIDAREX/" + configEKCP.sProductName + "MapKraj_JSON";
+        private static string sciezkaDoPlikuMapowania = "ustawieniaPRIDAREX/" + configEKCP.sProductName + "MapKraj_JSON";
 
         [DataMember(Name = "KrajSymbolZrodl")]
         public string KrajSymbolZrodl { get; set; }
@@ -74,7 +74,7 @@ namespace PriveTec.Kierowcy._dodatek._config.model
         public static List<MapowanieKrajEnova> PobierzGrupyConfig(Session session)
         {
             List<MapowanieKrajEnova> res = new List<MapowanieKrajEnova>();
-            foreach (MapowanieKrajEnova2 t in configEKCP.DeserializerJSON<MapowanieKrajEnova2>(configEKCP.PobierzJSON(session, sciezkaDoPlikuUstawienStrefaPlik)))
+            foreach (MapowanieKrajEnova2 t in configEKCP.DeserializerJSON<MapowanieKrajEnova2>(configEKCP.PobierzJSON(session, sciezkaDoPlikuMapowania)))
             {
                 res.Add(new MapowanieKrajEnova(session) { KrajSymbolZrodl = t.KrajSymbolZrodl, KrajSymbolDoc = t.KrajSymbolDoc });
             }
@@ -88,7 +88,7 @@ namespace PriveTec.Kierowcy._dodatek._config.model
             {
                 list2.Add(new MapowanieKrajEnova2() { KrajSymbolZrodl = t.KrajSymbolZrodl, KrajSymbolDoc = t.KrajSymbolDoc });
             }
-            bool zap = configEKCP.ZapiszJSON(session, sciezkaDoPlikuUstawienStrefaPlik, configEKCP.SerializeJSON(list2));
+            bool zap = configEKCP.ZapiszJSON(session, sciezkaDoPlikuMapowania, configEKCP.SerializeJSON(list2));
             return zap ? "Zapisano" : "Błąd zapisu";
         }
     }

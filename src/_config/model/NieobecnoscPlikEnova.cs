@@ -41,7 +41,7 @@ namespace enova365.pridarex.Kierowcy._dodatek._config.model
             {
                 this._DefinicjaNieobecnosci = value;
                 // Every setter signals a change on the session. The object initializer in
-                // castToMapowaniePlatnosci goes through these setters, so loading one row signals
+                // castToConfig goes through these setters, so loading one row signals
                 // four changes.
                 this.session.InvokeChanged();
             }
@@ -128,7 +128,7 @@ namespace enova365.pridarex.Kierowcy._dodatek._config.model
         /// <summary>
         /// File for the absence mappings, kept beside the zone and day files under the same prefix.
         /// </summary>
-        private static string sciezkaDoPlikuUstawienStrefaPlik = "ustawieniaPRIDAREX/" + configEKCP.sProductName + "MapNieobecnosc_JSON";
+        private static string sciezkaDoPlikuMapowania = "ustawieniaPRIDAREX/" + configEKCP.sProductName + "MapNieobecnosc_JSON";
 
         #region [Props]		
 
@@ -190,7 +190,7 @@ namespace enova365.pridarex.Kierowcy._dodatek._config.model
 
 
             List<NieobecnoscPlikEnova2> res = PobierzGrupy(session);
-            return castToMapowaniePlatnosci(res, session);
+            return castToConfig(res, session);
 
         }
 
@@ -201,7 +201,7 @@ namespace enova365.pridarex.Kierowcy._dodatek._config.model
         public static string ZapiszGrupyConfig(List<NieobecnoscPlikEnova> list, Session session)
         {
             string res = "";            
-            List<NieobecnoscPlikEnova2> list2 = castToMapowaniePlatnosci2(list);
+            List<NieobecnoscPlikEnova2> list2 = castFromConfig(list);
 
             string JSON = SerializeJSON(list2);
             bool zap = ZapiszJSON(session, JSON);
@@ -218,10 +218,10 @@ namespace enova365.pridarex.Kierowcy._dodatek._config.model
 
         }
 
-        private static  List<NieobecnoscPlikEnova> castToMapowaniePlatnosci(List<NieobecnoscPlikEnova2> listaGrKD, Soneta.Business.Session session)
+        private static  List<NieobecnoscPlikEnova> castToConfig(List<NieobecnoscPlikEnova2> lista, Soneta.Business.Session session)
         {
             List<NieobecnoscPlikEnova> res = new List<NieobecnoscPlikEnova>();
-            foreach (NieobecnoscPlikEnova2 t in listaGrKD)
+            foreach (NieobecnoscPlikEnova2 t in lista)
             {
 
 
@@ -246,7 +246,7 @@ namespace enova365.pridarex.Kierowcy._dodatek._config.model
             return res;
         }
 
-        private static List<NieobecnoscPlikEnova2> castToMapowaniePlatnosci2(List<NieobecnoscPlikEnova> list)
+        private static List<NieobecnoscPlikEnova2> castFromConfig(List<NieobecnoscPlikEnova> list)
         {
             List<NieobecnoscPlikEnova2> res = new List<NieobecnoscPlikEnova2>();
             foreach (NieobecnoscPlikEnova t in list)
@@ -293,7 +293,7 @@ namespace enova365.pridarex.Kierowcy._dodatek._config.model
         private static string PobierzJSON(Session session)
         {
             string res = "";
-            string sciezkaDoPlikuS = sciezkaDoPlikuUstawienStrefaPlik;
+            string sciezkaDoPlikuS = sciezkaDoPlikuMapowania;
             try
             {
                 var storage = session.Login.StorageProvider;
@@ -313,7 +313,7 @@ namespace enova365.pridarex.Kierowcy._dodatek._config.model
 
         private static bool ZapiszJSON(Session session, string JSON)
         {
-            string sciezkaDoPlikuS = sciezkaDoPlikuUstawienStrefaPlik;
+            string sciezkaDoPlikuS = sciezkaDoPlikuMapowania;
             try
             {
                 var storage = session.Login.StorageProvider;

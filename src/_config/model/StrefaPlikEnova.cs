@@ -19,7 +19,7 @@ namespace enova365.pridarex.Kierowcy._dodatek._config.model
     public class StrefaPlikEnova : ISessionable, ICommittable
     {
         private Soneta.Business.Session session;
-        private Soneta.Kalend.DefinicjaStrefy LdefinicjaSterfy;
+        private Soneta.Kalend.DefinicjaStrefy LdefinicjaStrefy;
         private string Lnazwa = "";
         /// <summary>
         /// New rows start as Plik. Rows loaded from the file take the stored kind instead.
@@ -39,11 +39,11 @@ namespace enova365.pridarex.Kierowcy._dodatek._config.model
         {
             get
             {
-                return this.LdefinicjaSterfy;
+                return this.LdefinicjaStrefy;
             }
             set
             {
-                this.LdefinicjaSterfy = value;
+                this.LdefinicjaStrefy = value;
                 // Every setter signals a change on the session, including those run by the object
                 // initializer when rows are loaded from the file.
                 this.session.InvokeChanged();
@@ -110,7 +110,7 @@ namespace enova365.pridarex.Kierowcy._dodatek._config.model
         /// <summary>
         /// File for the zone mappings, kept beside the day and absence files under the same prefix.
         /// </summary>
-        private static string sciezkaDoPlikuUstawienStrefaPlik = "ustawieniaPRIDAREX/" + configEKCP.sProductName + "MapStref_JSON";
+        private static string sciezkaDoPlikuMapowania = "ustawieniaPRIDAREX/" + configEKCP.sProductName + "MapStref_JSON";
 
         #region [Props]		
 
@@ -187,14 +187,14 @@ namespace enova365.pridarex.Kierowcy._dodatek._config.model
 
 
             List<StrefaPlikEnova2> res = PobierzGrupy(session);
-            return castToMapowaniePlatnosci(res, session);
+            return castToConfig(res, session);
 
         }
 
         public static string ZapiszGrupyConfig(List<StrefaPlikEnova> list, Session session)
         {
             string res = "";            
-            List<StrefaPlikEnova2> list2 = castToMapowaniePlatnosci2(list);
+            List<StrefaPlikEnova2> list2 = castFromConfig(list);
 
             string JSON = SerializeJSON(list2);
             bool zap = ZapiszJSON(session, JSON);
@@ -211,10 +211,10 @@ namespace enova365.pridarex.Kierowcy._dodatek._config.model
 
         }
 
-        private static  List<StrefaPlikEnova> castToMapowaniePlatnosci(List<StrefaPlikEnova2> listaGrKD, Soneta.Business.Session session)
+        private static  List<StrefaPlikEnova> castToConfig(List<StrefaPlikEnova2> lista, Soneta.Business.Session session)
         {
             List<StrefaPlikEnova> res = new List<StrefaPlikEnova>();
-            foreach (StrefaPlikEnova2 t in listaGrKD)
+            foreach (StrefaPlikEnova2 t in lista)
             {
 
 
@@ -250,7 +250,7 @@ namespace enova365.pridarex.Kierowcy._dodatek._config.model
             return res;
         }
 
-        private static List<StrefaPlikEnova2> castToMapowaniePlatnosci2(List<StrefaPlikEnova> list)
+        private static List<StrefaPlikEnova2> castFromConfig(List<StrefaPlikEnova> list)
         {
             List<StrefaPlikEnova2> res = new List<StrefaPlikEnova2>();
             foreach (StrefaPlikEnova t in list)
@@ -297,7 +297,7 @@ namespace enova365.pridarex.Kierowcy._dodatek._config.model
         private static string PobierzJSON(Session session)
         {
             string res = "";
-            string sciezkaDoPlikuS = sciezkaDoPlikuUstawienStrefaPlik;
+            string sciezkaDoPlikuS = sciezkaDoPlikuMapowania;
             try
             {
                 var storage = session.Login.StorageProvider;
@@ -317,7 +317,7 @@ namespace enova365.pridarex.Kierowcy._dodatek._config.model
 
         private static bool ZapiszJSON(Session session, string JSON)
         {
-            string sciezkaDoPlikuS = sciezkaDoPlikuUstawienStrefaPlik;
+            string sciezkaDoPlikuS = sciezkaDoPlikuMapowania;
             try
             {
                 var storage = session.Login.StorageProvider;
