@@ -306,15 +306,15 @@ namespace enova365.pridarex.Kierowcy._dodatek
                             // Selects this employee's absences that overlap the period, meaning
                             // From <= Stop and To >= Start.
                             SubTable subTable = kalendarz.NieobecnosciIdx.WgPracownik[pracownik];
-                            RowCondition rc1 = new FieldCondition.LessEqual("Okres.From", kdau.Stop);
-                            rc1 &= new FieldCondition.GreaterEqual("Okres.To", kdau.Start);
-                            subTable = subTable[rc1];
+                            RowCondition warunek = new FieldCondition.LessEqual("Okres.From", kdau.Stop);
+                            warunek &= new FieldCondition.GreaterEqual("Okres.To", kdau.Start);
+                            subTable = subTable[warunek];
 
-                            bool wydLuk = false;
+                            bool nieobecnosciWokresieIstnieja = false;
                             // The period is skipped when any such absence exists. With none, a new
                             // absence covering the whole period is added.
-                            if (subTable.Count > 0) wydLuk = true;
-                            if (!wydLuk)
+                            if (subTable.Count > 0) nieobecnosciWokresieIstnieja = true;
+                            if (!nieobecnosciWokresieIstnieja)
                             {
                                 using (ITransaction t = Session.Logout(true))
                                 {
@@ -349,16 +349,16 @@ namespace enova365.pridarex.Kierowcy._dodatek
         /// </summary>
         private List<string> SprawdzDuplikaty(List<string> lista, string komunikat)
         {
-            bool list = false;
+            bool jest = false;
             foreach (string str in lista)
             {
                 if (str == komunikat)
                 {
-                    list = true;
+                    jest = true;
                     break;
                 }
             }
-            if (!list)
+            if (!jest)
             {
                 lista.Add(komunikat);
             }

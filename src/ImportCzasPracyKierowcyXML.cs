@@ -188,8 +188,8 @@ namespace enova365.pridarex.Kierowcy._dodatek
                                 kalend.Data = Tools.Konwersja.GetDateWithString(xDay.Attributes["date"].Value);
                             }
                             kalend.listaStrefXml = new List<other.ListaStrefXml>();
-                            XmlNodeList listaX2 = xDay.SelectNodes("components/component");
-                            foreach (XmlNode xComponents in listaX2)
+                            XmlNodeList listaKomponentow = xDay.SelectNodes("components/component");
+                            foreach (XmlNode xComponents in listaKomponentow)
                             {
                                 other.ListaStrefXml strefaXml = new other.ListaStrefXml();
                                 if (xComponents.Attributes["name"] != null)
@@ -201,10 +201,10 @@ namespace enova365.pridarex.Kierowcy._dodatek
                                     strefaXml.Value = xComponents.Attributes["value"].Value;
                                 }
                                 strefaXml.OddaneNadgodziny = new List<other.ReturnedOvertimeDetails>();
-                                XmlNodeList listaX3 = xComponents.SelectNodes("returnedOvertimeDetails");
-                                if (listaX3.Count > 0)
+                                XmlNodeList listaOddanychNadgodzin = xComponents.SelectNodes("returnedOvertimeDetails");
+                                if (listaOddanychNadgodzin.Count > 0)
                                 {
-                                    foreach (XmlNode oddnadg in listaX3)
+                                    foreach (XmlNode oddnadg in listaOddanychNadgodzin)
                                     {
                                         other.ReturnedOvertimeDetails rod = new other.ReturnedOvertimeDetails();
                                         if (oddnadg.Attributes["freeTimeDate"] != null)
@@ -245,14 +245,14 @@ namespace enova365.pridarex.Kierowcy._dodatek
                                         // below are filled either way.
                                         if (ustawieniaEnova.RozliczanieNadgodzin.UzyjOddaniaNadgodzin && strefaXml.Name.Contains("Nadgodziny oddane"))
                                         {
-                                            other.OddNadgodzKiedy tmpl = new other.OddNadgodzKiedy(rod, strefaXml.Name);
-                                            kierowca.RozliczaneNadgodziny.Add(tmpl);
+                                            other.OddNadgodzKiedy oddanie = new other.OddNadgodzKiedy(rod, strefaXml.Name);
+                                            kierowca.RozliczaneNadgodziny.Add(oddanie);
                                         }
 
                                         if (ustawieniaEnova.RozliczanieNadgodzin.UzyjOddaniaNadgodzin && strefaXml.Name.Contains("Oddany dyżur"))
                                         {
-                                            other.OddNadgodzKiedy tmpl = new other.OddNadgodzKiedy(rod, strefaXml.Name);
-                                            kierowca.RozliczaneDyzury.Add(tmpl);
+                                            other.OddNadgodzKiedy oddanie = new other.OddNadgodzKiedy(rod, strefaXml.Name);
+                                            kierowca.RozliczaneDyzury.Add(oddanie);
                                         }
 
                                         if (strefaXml.Name.Contains("Nadgodziny oddane"))
@@ -493,11 +493,9 @@ namespace enova365.pridarex.Kierowcy._dodatek
                         ZestDietPakietMobilModel dietaKierowca = new ZestDietPakietMobilModel();
                         foreach (XmlNode node in nZestDiet.ChildNodes)
                         {
-                            var prm = "";
-                            prm = node.InnerText;
                             // Each child is passed to the model twice: once with its text, once
                             // with its child nodes.
-                            dietaKierowca.GetTagNameValue(node, prm);
+                            dietaKierowca.GetTagNameValue(node, node.InnerText);
 
                             dietaKierowca.GetTagNameValue(node.Name, node.ChildNodes);
 
@@ -573,9 +571,8 @@ namespace enova365.pridarex.Kierowcy._dodatek
         /// Returns null when the name ends with the extension, otherwise the message to log.
         /// Callers test it with IsNullOrEmpty.
         /// </summary>
-        private string SprawdzCzyJestRozszerzenie(string fileName, string rozszerznie)
+        private string SprawdzCzyJestRozszerzenie(string fileName, string rozszerzenie)
         {
-            string rozszerzenie = rozszerznie;
             // Only the file name is lower-cased, so the expected extension must be passed in lower
             // case.
             if (fileName.ToLower().EndsWith(rozszerzenie))
@@ -645,7 +642,7 @@ namespace enova365.pridarex.Kierowcy._dodatek
                                 }
 
 
-                                bool import = false;
+                                bool importDPl = false;
                                 // An existing plan day is replaced only when NadpisujNormaDP is
                                 // set. Otherwise it is left as is and no plan day is created.
                                 if (parentDPlOdnaleziony)
@@ -658,17 +655,17 @@ namespace enova365.pridarex.Kierowcy._dodatek
                                             dpl.Delete();
                                             t.Commit();
                                         }
-                                        import = true;
+                                        importDPl = true;
                                     }
 
                                 }
                                 else
                                 {
-                                    import = true;
+                                    importDPl = true;
                                 }
                                 // Reached when there was no plan day or the old one was deleted
                                 // above.
-                                if (import)
+                                if (importDPl)
                                 {
                                     //parent dnia pracy nie istnieje - dodawanie
                                     if (day.PlanowanyWymiar != Time.Empty || day.PlanPracy != Time.Empty)
@@ -747,7 +744,7 @@ namespace enova365.pridarex.Kierowcy._dodatek
 
 
                                 //dzień pracy
-                                bool import1 = false;
+                                bool importDP = false;
                                 bool importujDzienPracy = true;
                                 bool ustawSumaPracyNaZero = false;
                                 // listaStrefXml holds every component except day type, planned
@@ -787,13 +784,13 @@ namespace enova365.pridarex.Kierowcy._dodatek
                                                 dp.Delete();
                                                 t.Commit();
                                             }
-                                            import1 = true;
+                                            importDP = true;
                                         }
 
                                     }
                                     else
                                     {
-                                        import1 = true;
+                                        importDP = true;
                                     }
 
 
@@ -806,7 +803,7 @@ namespace enova365.pridarex.Kierowcy._dodatek
                                     }
 
 
-                                    if (import1)
+                                    if (importDP)
                                     {
                                         // Leave and absence types never get a work day. Absences
                                         // are created later from the configured absence mappings.
@@ -854,7 +851,7 @@ namespace enova365.pridarex.Kierowcy._dodatek
                                                     // Every Plik mapping with the component's name
                                                     // adds its own zone, so two mappings for one name
                                                     // give two zones.
-                                                    var sporttptptp = ustawieniaEnova.strefaPlikEnovaList.Where(s => s.StrefaPlik == Map4TransStrefa.StrefaTyp.Plik && s.Nazwa == lsx.Name).ToList();
+                                                    var mapowaniaStrefy = ustawieniaEnova.strefaPlikEnovaList.Where(s => s.StrefaPlik == Map4TransStrefa.StrefaTyp.Plik && s.Nazwa == lsx.Name).ToList();
                                                     // Time off for on-call is not written as a zone. It
                                                     // is subtracted from the work zones of the plan day
                                                     // created in this run, e.g. a planned 8:00 with 2:00
@@ -917,7 +914,7 @@ namespace enova365.pridarex.Kierowcy._dodatek
                                                                 kalMod.StrefyPracy.AddRow(ostatniaStrefaPracy);
                                                                 ostatniaStrefaPracy.Definicja = defStref;
 
-                                                                ostatniaStrefaPracy.Praca.Czas = Tools.Konwersja.GetTimeString(lsx.Value); ;
+                                                                ostatniaStrefaPracy.Praca.Czas = Tools.Konwersja.GetTimeString(lsx.Value);
                                                             }
                                                             else
                                                             {
@@ -944,7 +941,7 @@ namespace enova365.pridarex.Kierowcy._dodatek
                                                     }
                                                     else
                                                     {
-                                                        foreach (var dif in sporttptptp)
+                                                        foreach (var mapowanie in mapowaniaStrefy)
                                                         {
 
                                                             // When BoolcbPominDobowe is set, mappings with these
@@ -960,19 +957,19 @@ namespace enova365.pridarex.Kierowcy._dodatek
                                                                         "Nadgodziny dobowe 100%",
                                                                         "Nadgodziny dobowe 50%"
                                                                     };
-                                                                if (defStrefyDob.Contains(dif.Nazwa))
+                                                                if (defStrefyDob.Contains(mapowanie.Nazwa))
                                                                 {
                                                                     continue;
                                                                 }
                                                             }
 
-                                                            if (dif.DefinicjaStrefy != null)
+                                                            if (mapowanie.DefinicjaStrefy != null)
                                                             {
                                                                 StrefaPracy s1 = new Soneta.Kalend.StrefaPracy(dzienPracyOstatni);
                                                                 kalMod.StrefyPracy.AddRow(s1);
-                                                                s1.Definicja = kalMod.DefinicjeStref[dif.DefinicjaStrefy.Guid];
+                                                                s1.Definicja = kalMod.DefinicjeStref[mapowanie.DefinicjaStrefy.Guid];
 
-                                                                s1.Praca.Czas = Tools.Konwersja.GetTimeString(lsx.Value); ;
+                                                                s1.Praca.Czas = Tools.Konwersja.GetTimeString(lsx.Value);
                                                             }
                                                             else
                                                             {
@@ -1011,52 +1008,51 @@ namespace enova365.pridarex.Kierowcy._dodatek
 
 
                         //Nieobecność nie ma w rozliczanych dniach, jak nie zadziała knfiguracja nie ma akcji
-                        foreach (NieobecnoscPlikEnova due in ustawieniaEnova.nieobecnoscPlikEnovaList)
+                        foreach (NieobecnoscPlikEnova mapowanieNieobecnosci in ustawieniaEnova.nieobecnoscPlikEnovaList)
                         {
-                            if (!due.Uzywaj) continue;
-                            if (due.DefinicjaNieobecnosci == null)
+                            if (!mapowanieNieobecnosci.Uzywaj) continue;
+                            if (mapowanieNieobecnosci.DefinicjaNieobecnosci == null)
                             {
-                                log.WriteLine("Brak definicji obecności dla dnia: " + due.DefinicjaNieobecnosciST);
+                                log.WriteLine("Brak definicji obecności dla dnia: " + mapowanieNieobecnosci.DefinicjaNieobecnosciST);
                                 continue;
                             }
                             // Each run of consecutive days with this mapping's symbol becomes one
                             // absence period.
-                            var nieobecnosciDni = WyszukajOkresuDniaDef(kierowca.ListaDniKalendarza, due.DefinicjaNieobecnosciST);
+                            var nieobecnosciDni = WyszukajOkresuDniaDef(kierowca.ListaDniKalendarza, mapowanieNieobecnosci.DefinicjaNieobecnosciST);
                             if (nieobecnosciDni.Count == 0)
                             {
                                 // Days of one mapping with no runs this month produce nothing.
                                 continue;
                             }
 
-                            foreach (other.KalDzienUrlop dmg in nieobecnosciDni)
+                            foreach (other.KalDzienUrlop okresNieobecnosci in nieobecnosciDni)
                             {
                                 // Takes the existing absences of this employee that overlap the
                                 // run. With any of them no new absence is added.
                                 SubTable st = kalMod.NieobecnosciIdx.WgPracownik[pracownik];
                                 //nieobecnosci pokrywające okres
-                                RowCondition warunek = new FieldCondition.LessEqual("Okres.From", dmg.Stop);
-                                warunek &= new FieldCondition.GreaterEqual("Okres.To", dmg.Start);
+                                RowCondition warunek = new FieldCondition.LessEqual("Okres.From", okresNieobecnosci.Stop);
+                                warunek &= new FieldCondition.GreaterEqual("Okres.To", okresNieobecnosci.Start);
                                 st = st[warunek];
-                                bool nieobecnosciWokresieNieIstnieja = false;
+                                bool nieobecnosciWokresieIstnieja = false;
                                 if (st.Count > 0)
-                                    nieobecnosciWokresieNieIstnieja = true;
+                                    nieobecnosciWokresieIstnieja = true;
 
-                                if (!nieobecnosciWokresieNieIstnieja)
+                                if (!nieobecnosciWokresieIstnieja)
                                 {
                                     using (ITransaction t = Session.Logout(true))
                                     {
                                         Soneta.Kalend.NieobecnośćPracownika ds = new Soneta.Kalend.NieobecnośćPracownika(pracownik);
                                         kalMod.Nieobecnosci.AddRow(ds);
-                                        ds.Definicja = kalMod.DefNieobecnosci[due.DefinicjaNieobecnosci.Guid];
-                                        ds.Okres = new FromTo(dmg.Start, dmg.Stop);
+                                        ds.Definicja = kalMod.DefNieobecnosci[mapowanieNieobecnosci.DefinicjaNieobecnosci.Guid];
+                                        ds.Okres = new FromTo(okresNieobecnosci.Start, okresNieobecnosci.Stop);
 
-                                        // Only for the absence definition with this fixed Guid
-                                        // does the mapping's NaZadanie flag set the reason to
-                                        // on-demand.
-                                        if (due.DefinicjaNieobecnosci.Guid == new Guid("00000000-0006-0005-0028-000000000000"))
+                                        // Only for the annual leave definition does the
+                                        // mapping's NaZadanie flag set the reason to on-demand.
+                                        if (mapowanieNieobecnosci.DefinicjaNieobecnosci.Guid == DefinicjaNieobecnosci.UrlopWypoczynkowy)
                                         {
                                             //urlopwypoczynkowy z Tach ST ma przymusowe zadanie
-                                            if (due.NaZadanie)
+                                            if (mapowanieNieobecnosci.NaZadanie)
                                             {
                                                 ds.Urlop.Przyczyna = PrzyczynaUrlopu.NaŻądanie;
                                             }
@@ -1119,8 +1115,8 @@ namespace enova365.pridarex.Kierowcy._dodatek
                         // matching mapping, or without its zone definition, only an error is logged.
                         if (strefaPracaWniedzieleIswieta != null)
                         {
-                            var nadgAWN1 = ustawieniaEnova.strefaPlikEnovaList.Where(s => s.StrefaPlik == Map4TransStrefa.StrefaTyp.Plik && s.Nazwa == strefaPracaWniedzieleIswieta.Name).FirstOrDefault();
-                            if (nadgAWN1 != null && nadgAWN1.DefinicjaStrefy != null)
+                            var mapowanieNS = ustawieniaEnova.strefaPlikEnovaList.Where(s => s.StrefaPlik == Map4TransStrefa.StrefaTyp.Plik && s.Nazwa == strefaPracaWniedzieleIswieta.Name).FirstOrDefault();
+                            if (mapowanieNS != null && mapowanieNS.DefinicjaStrefy != null)
                             {
                                 using (ITransaction t = Session.Logout(true))
                                 {
@@ -1129,17 +1125,17 @@ namespace enova365.pridarex.Kierowcy._dodatek
                                     {
                                         StrefaPracy s = new Soneta.Kalend.StrefaPracy(dp);
                                         kalMod.StrefyPracy.AddRow(s);
-                                        s.Definicja = kalMod.DefinicjeStref[nadgAWN1.DefinicjaStrefy.Guid];
+                                        s.Definicja = kalMod.DefinicjeStref[mapowanieNS.DefinicjaStrefy.Guid];
                                         s.Praca.Czas = Tools.Konwersja.GetTimeString(strefaPracaWniedzieleIswieta.Value);
                                         t.Commit();
                                     }
                                     t.Commit();
                                 }
                             }
-                            else if (nadgAWN1 != null)
+                            else if (mapowanieNS != null)
                             {
                                 //nie wybrano definicji strefy
-                                ListaBledow = SprawdzDuplikaty(ListaBledow, "Dla strefy: " + nadgAWN1.Nazwa + " nie wybrano definicji strefy.");
+                                ListaBledow = SprawdzDuplikaty(ListaBledow, "Dla strefy: " + mapowanieNS.Nazwa + " nie wybrano definicji strefy.");
                             }
                             else
                             {
@@ -1434,10 +1430,10 @@ namespace enova365.pridarex.Kierowcy._dodatek
                 {
                     //pozostałe wolne normujemy na podstawie konfiguracji
 
-                    var malp = ustawieniaEnova.dzienPlikEnovaList.Where(d => d.NazwaDniaST == tdst.Symbol).FirstOrDefault();
-                    if (malp != null)
+                    var mapowanieDnia = ustawieniaEnova.dzienPlikEnovaList.Where(d => d.NazwaDniaST == tdst.Symbol).FirstOrDefault();
+                    if (mapowanieDnia != null)
                     {
-                        return kalMod.DefinicjeDni[malp.DefinicjaDnia.Guid];
+                        return kalMod.DefinicjeDni[mapowanieDnia.DefinicjaDnia.Guid];
                     }
                     else
                     {
@@ -1461,17 +1457,17 @@ namespace enova365.pridarex.Kierowcy._dodatek
         /// </summary>
         private List<string> SprawdzDuplikaty(List<string> lista, string komunikat)
         {
-            bool tak = false;
+            bool jest = false;
             foreach (string zm in lista)
             {
                 if (zm == komunikat)
                 {
-                    tak = true;
+                    jest = true;
                     break;
                 }
             }
 
-            if (tak == false)
+            if (jest == false)
             {
                 lista.Add(komunikat);
             }
