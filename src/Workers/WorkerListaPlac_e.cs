@@ -29,15 +29,15 @@ namespace enova365.pridarex.Kierowcy._dodatek.Workers
             Priority = 1)]
         public Object ActionPremiuj(Context cx)
         {
-            ListaPlac getListaPlac = null;
+            ListaPlac listaPlac = null;
             try
             {
-                getListaPlac = (ListaPlac)cx[typeof(ListaPlac)];
+                listaPlac = (ListaPlac)cx[typeof(ListaPlac)];
             }
             catch { }
-            if (getListaPlac != null)
+            if (listaPlac != null)
             {
-                if (getListaPlac.Zatwierdzona)
+                if (listaPlac.Zatwierdzona)
                 {
                     return new MessageBoxInformation("Premiuj Pracownika")
                     {
@@ -336,19 +336,19 @@ namespace enova365.pridarex.Kierowcy._dodatek.Workers
             var cfgPremiujNetto = cfg.Workers.WorkerPremiujNetto;
             string nazwaElementuPremia = cfgPremiujNetto.C_DefinicjaElementuPremiaNetto;
             string[] arrayNamePrzelicz = cfgPremiujNetto.NazwyElementowDoPrzeliczeniaArray;
-            bool sprElementZAjectaok = false;
-            var kwotaL4 = cfgPremiujNetto.KwotaBezL4;
+            bool premiowac = false;
+            var kwotaBezL4 = cfgPremiujNetto.KwotaBezL4;
             decimal chorobowaL4 = default;
-            if (kwotaL4) chorobowaL4 = GetKwotaL4(wyplata, ToolsConfig.RodzajPremiowania.odNetto);
-            var getKwotaL4 = new Currency(chorobowaL4, wyplata.Wartosc.Symbol);
-            if (wyplata.Wartosc - getKwotaL4 < DoWyplaty)
+            if (kwotaBezL4) chorobowaL4 = GetKwotaL4(wyplata, ToolsConfig.RodzajPremiowania.odNetto);
+            var kwotaL4 = new Currency(chorobowaL4, wyplata.Wartosc.Symbol);
+            if (wyplata.Wartosc - kwotaL4 < DoWyplaty)
             {
-                sprElementZAjectaok = true;
+                premiowac = true;
             }
             string komunikat = "Pominięto pracownik posiada: ";
             string zajeciaKom = "";
-            sprElementZAjectaok &= SprawdzCzyPremiowacZajecia(wyplata);
-            if (sprElementZAjectaok == false)
+            premiowac &= SprawdzCzyPremiowacZajecia(wyplata);
+            if (premiowac == false)
             {
                 if (!string.IsNullOrEmpty(zajeciaKom))
                 {
@@ -368,7 +368,6 @@ namespace enova365.pridarex.Kierowcy._dodatek.Workers
                     }
                 }
 
-                var infoWorkerInfo = GetWyplataInfoWorker(wyplata);
                 Currency wyplataBrutto = GetWyplataBrutto(wyplata);
                 using (ITransaction tran = wyplata.Session.Logout(true))
                 {
@@ -377,7 +376,7 @@ namespace enova365.pridarex.Kierowcy._dodatek.Workers
                     do
                     {
                         //dodaj poprawę premii które zostanie spowodowane zasiłkiem chorobowym
-                        roznicaNetto = DoWyplaty - (wyplata.Wartosc - getKwotaL4);
+                        roznicaNetto = DoWyplaty - (wyplata.Wartosc - kwotaL4);
                         wypElementDodatek.Wartosc += roznicaNetto.Value;
                     }
                     while (roznicaNetto.Value > 4m);
@@ -389,13 +388,13 @@ namespace enova365.pridarex.Kierowcy._dodatek.Workers
                 using (ITransaction tran = wyplata.Session.Logout(true))
                 {
                     wypElementDodatek.Wartosc = Math.Round(wypElementDodatek.Wartosc, 0);
-                    if (wyplata.Wartosc - getKwotaL4 < DoWyplaty)
+                    if (wyplata.Wartosc - kwotaL4 < DoWyplaty)
                     {
                         do
                         {
                             wypElementDodatek.Wartosc += decimal.One;
                         }
-                        while (wyplata.Wartosc - getKwotaL4 < DoWyplaty);
+                        while (wyplata.Wartosc - kwotaL4 < DoWyplaty);
                     }
 
                     tran.CommitUI();
@@ -407,8 +406,8 @@ namespace enova365.pridarex.Kierowcy._dodatek.Workers
 
         private static Currency GetWyplataBrutto(Wyplata wyplata)
         {
-            Wyplata.InfoWorker getWyplataBrutto = GetWyplataInfoWorker(wyplata);
-            return getWyplataBrutto.Brutto;
+            Wyplata.InfoWorker infoWorker = GetWyplataInfoWorker(wyplata);
+            return infoWorker.Brutto;
         }
 
         private static void PrzeliczPonownieSkladniki(string[] ArrayName, Wyplata wyplata)
@@ -508,15 +507,14 @@ namespace enova365.pridarex.Kierowcy._dodatek.Workers
             string nazwaElementuPremia = cfgPremiujNetto.C_DefinicjaElementuPremiaNetto;
             string[] arrayNamePrzelicz = cfgPremiujNetto.NazwyElementowDoPrzeliczeniaArray;
 
-            bool sprElementZAjectaok = false;
-            sprElementZAjectaok = SprawdzCzyPremiowacZajecia(wyplata);
+            bool premiowac = SprawdzCzyPremiowacZajecia(wyplata);
 
             decimal chorobowaL4 = default;
             if (cfgPremiujNetto.KwotaBezL4)
             {
                 chorobowaL4 = GetKwotaL4(wyplata, premiujOd);
             }
-            var getKwotaL4 = new Currency(chorobowaL4, wyplata.DoWypłaty.Symbol);
+            var kwotaL4 = new Currency(chorobowaL4, wyplata.DoWypłaty.Symbol);
             var wypElementDodatek = wyplata.Elementy.Where(e => e.Definicja.Nazwa == nazwaElementuPremia).FirstOrDefault();
             if (wypElementDodatek == null)
             {
@@ -529,7 +527,7 @@ namespace enova365.pridarex.Kierowcy._dodatek.Workers
                 }
             }
             var wyplataObecnaWartosc = GetKwotaWyplaty(wyplata, premiujOd);
-            if (wyplataObecnaWartosc - getKwotaL4 >= PremiujDo)
+            if (wyplataObecnaWartosc - kwotaL4 >= PremiujDo)
             {
                 LogEnova.WriteLine($"Pracownik: {wyplata.Pracownik}: Kwota enova wyższa niż plik - pominięto.");
             }
@@ -542,7 +540,7 @@ namespace enova365.pridarex.Kierowcy._dodatek.Workers
                     using (ITransaction tran = wyplata.Session.Logout(true))
                     {
                         wyplataObecnaWartosc = GetKwotaWyplaty(wyplata, premiujOd);
-                        roznicaNetto = PremiujDo - (wyplataObecnaWartosc - getKwotaL4);
+                        roznicaNetto = PremiujDo - (wyplataObecnaWartosc - kwotaL4);
                         wypElementDodatek.Wartosc += roznicaNetto.Value;
                         tran.CommitUI();
                     }
@@ -560,14 +558,14 @@ namespace enova365.pridarex.Kierowcy._dodatek.Workers
                 {
                     wypElementDodatek.Wartosc = Math.Round(wypElementDodatek.Wartosc, 0);
                     wyplataObecnaWartosc = GetKwotaWyplaty(wyplata, premiujOd);
-                    if (wyplataObecnaWartosc - getKwotaL4 < PremiujDo)
+                    if (wyplataObecnaWartosc - kwotaL4 < PremiujDo)
                     {
                         do
                         {
                             wypElementDodatek.Wartosc++;
                             wyplataObecnaWartosc = GetKwotaWyplaty(wyplata, premiujOd);
                         }
-                        while (wyplataObecnaWartosc - getKwotaL4 < PremiujDo);
+                        while (wyplataObecnaWartosc - kwotaL4 < PremiujDo);
                     }
                     tran.CommitUI();
                 }
@@ -586,7 +584,7 @@ namespace enova365.pridarex.Kierowcy._dodatek.Workers
         {
             string komunikat = "Pominięto pracownik posiada: ";
             string zajeciaKom = "";
-            bool sprElementZAjectaok = true;
+            bool premiowac = true;
             var cfgPremiujNetto = UstawieniaEnova.GetInstance(wyplata.Session).Workers.WorkerPremiujNetto;
             if (cfgPremiujNetto.PominZajecieKomornicze || cfgPremiujNetto.PominAlimenty)
             {
@@ -616,25 +614,25 @@ namespace enova365.pridarex.Kierowcy._dodatek.Workers
 
                 if (zajecieKomornicze && cfgPremiujNetto.PominZajecieKomornicze)
                 {
-                    sprElementZAjectaok = false;
+                    premiowac = false;
                     zajeciaKom += "Zajęcie komornicze";
                 }
                 if (alimenty && cfgPremiujNetto.PominAlimenty)
                 {
-                    sprElementZAjectaok = false;
+                    premiowac = false;
                     if (!string.IsNullOrEmpty(zajeciaKom))
                         zajeciaKom += ",";
                     zajeciaKom += "Alimenty";
                 }
             }
-            if (sprElementZAjectaok == false)
+            if (premiowac == false)
             {
                 if (!string.IsNullOrEmpty(zajeciaKom))
                 {
                     throw new Exception(komunikat + zajeciaKom);
                 }
             }
-            return sprElementZAjectaok;
+            return premiowac;
         }
 
         private static decimal GetKwotaL4(Wyplata wyplata, ToolsConfig.RodzajPremiowania premiujOd)

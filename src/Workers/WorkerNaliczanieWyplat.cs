@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.IO.Compression;
 using System.Collections.Generic;
 using Soneta.Business;
 using Soneta.Business.UI;
@@ -95,7 +94,7 @@ namespace enova365.pridarex.Kierowcy._dodatek.Workers
         {
             // The approved-list check runs before the dialog, so the user is not asked for a file
             // that cannot be applied.
-            object r = ChceckListaPlac(cx);
+            object r = SprawdzListePlac(cx);
             if (r != null)
                 return r;
 
@@ -111,7 +110,7 @@ namespace enova365.pridarex.Kierowcy._dodatek.Workers
             return true;
         }
 
-        private object ChceckListaPlac(Context cx)
+        private object SprawdzListePlac(Context cx)
         {
            ListaPlac = null;
             try
