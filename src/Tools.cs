@@ -51,7 +51,7 @@ namespace enova365.pridarex.Kierowcy._dodatek
 		public static Time KonwertujCzas(string czas)
 		{
 			String[] _c = czas.Split(':');
-			Time czasWynik = new Time((int)Convert.ToInt16(_c[0]), (int)Convert.ToInt16(_c[1]));
+			Time czasWynik = new Time(Convert.ToInt16(_c[0]), Convert.ToInt16(_c[1]));
 			return czasWynik;
 		}
 
@@ -61,7 +61,7 @@ namespace enova365.pridarex.Kierowcy._dodatek
 		public static YearMonth KonwertujData(string dataMiesiac)
 		{
 			String[] _c = dataMiesiac.Split('/');
-			YearMonth miesiacWynik = new YearMonth((int)Convert.ToInt16(_c[0]), (int)Convert.ToInt16(_c[1]));
+			YearMonth miesiacWynik = new YearMonth(Convert.ToInt16(_c[0]), Convert.ToInt16(_c[1]));
 			return miesiacWynik;
 		}
 

@@ -1,7 +1,5 @@
 using enova365.pridarex.Kierowcy._dodatek._config.model;
 using Soneta.Business;
-using System.IO.Compression;
-using System.Runtime.CompilerServices;
 
 namespace enova365.pridarex.Kierowcy._dodatek._config
 {

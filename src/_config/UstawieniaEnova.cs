@@ -83,7 +83,6 @@ namespace enova365.pridarex.Kierowcy._dodatek._config
             WczytajDodatki = configEKCP.GetValue<bool>(session, configEKCP.nazwaWczytajDodatki, configEKCP.defaultWczytajDodatki);
             WczytajDiety = configEKCP.GetValue<bool>(session, configEKCP.nazwaWczytajDiety, configEKCP.defaultWczytajDiety);
             WczytajSanitariaty = configEKCP.GetValue<bool>(session, configEKCP.nazwaWczytajSanitariaty, configEKCP.defaultWczytajSanitariaty);
-            strefaPlikEnovaList = new List<enova365.pridarex.Kierowcy._dodatek._config.model.StrefaPlikEnova>();
             // Any list loaded here is empty when its storage file is missing or unreadable. A
             // malformed file instead throws out of the constructor.
             strefaPlikEnovaList = enova365.pridarex.Kierowcy._dodatek._config.model.StrefaPlikEnova2.PobierzGrupyConfig(session);
@@ -119,9 +118,7 @@ namespace enova365.pridarex.Kierowcy._dodatek._config
                     ToolsConfig.RodzajPremiowania.odNetto
                     );
 
-                // The key here is the literal "PodstawaDoPremiowania", not a name constant, so
-                // stored values depend on this exact text.
-                PodstawaDoPremiowania = configEKCP.GetValue<decimal>(session, "PodstawaDoPremiowania", configEKCP.defaultPodstawaDoPremiowania);
+                PodstawaDoPremiowania = configEKCP.GetValue<decimal>(session, configEKCP.nazwaPodstawaDoPremiowania, configEKCP.defaultPodstawaDoPremiowania);
             }
 
             public PremiujPrac WorkerPremiujNetto { get; private set; }

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using enova365.pridarex.Kierowcy._dodatek.model.other;
-using System.Security.AccessControl;
 
 namespace enova365.pridarex.Kierowcy._dodatek.model
 {
@@ -66,12 +65,12 @@ namespace enova365.pridarex.Kierowcy._dodatek.model
         /// </summary>
         public void UzupelnijDane()
         {
-            bool first = false;
-            bool sec = false;
-            bool tre = false;
+            bool kierowcaOdczytany = false;
+            bool okresOdczytany = false;
+            bool miesiacOdczytany = false;
             for (int i = 0; i < LiniePliku.Count; i++)
             {
-                if (first == false)
+                if (kierowcaOdczytany == false)
                 {
                     if (Tools.CzyLiniaZaczynaSieOd(LiniePliku[i], "Kierowca"))
                     {
@@ -86,10 +85,10 @@ namespace enova365.pridarex.Kierowcy._dodatek.model
                             Kierowca_Imie = nazwa.ElementAtOrDefault(1);
                             Firma = line[3];
                         }
-                        first = true;
+                        kierowcaOdczytany = true;
                     }
                 }
-                if (sec == false)
+                if (okresOdczytany == false)
                 {
                     if (Tools.CzyLiniaZaczynaSieOd(LiniePliku[i], "Okres rozliczeniowy"))
                     {
@@ -99,10 +98,10 @@ namespace enova365.pridarex.Kierowcy._dodatek.model
                             OkresRozliczeniowyOD = line[1];
                             OkresRozliczeniowyDO = line[2];
                         }
-                        sec = true;
+                        okresOdczytany = true;
                     }
                 }
-                if (tre == false)
+                if (miesiacOdczytany == false)
                 {
                     // This uses OkresRozliczeniowyOD, so the period line must come before the
                     // month line, or null is passed.
@@ -128,7 +127,7 @@ namespace enova365.pridarex.Kierowcy._dodatek.model
                         }
 
                         KalendarzMiesiac = new KalendarzMiesiac(OkresRozliczeniowyOD, miesiac);
-                        tre = true;
+                        miesiacOdczytany = true;
 
                     }
                 }

@@ -113,10 +113,10 @@ namespace enova365.pridarex.Kierowcy._dodatek.model.other
                             PropertyInfo field = this.GetType().GetProperty("kd" + d.ToString("00"));
                             if (field != null)
                             {
-                                Date kurrentDay = miesiacData.AddDays(d - 1);
+                                Date biezacyDzien = miesiacData.AddDays(d - 1);
                                 // Only days that still fall in the parsed month get a type and a
                                 // date. The rest keep Data unset.
-                                if (kurrentDay.Month == miesiacData.Month)
+                                if (biezacyDzien.Month == miesiacData.Month)
                                 {
                                     KalendarzDzien kal = (KalendarzDzien)field.GetValue(this);
                                     kal.TypDnia = wartosci[d];
